@@ -1,0 +1,6 @@
+/// <summary>
+/// Overlay screen with no behaviour of its own; all of it comes from UIBase.
+/// </summary>
+public class UIBlock : UIBase
+{
+}
