@@ -91,6 +91,9 @@ public class SceneLoader : SceneBase
 				UIManager.ShowMsgBox(MsgBoxType.Verify, Tm.Text("T_UI_GOTO_MARKET_FOR_UPDATE"), _OnExit, false);
 				yield break;
 			}
+		SyriRelSingleton<PatchManager>.Instance.PatchStart(patchUrl, localPath, "Patches.txt");
+		while(SyriRelSingleton<PatchManager>.Instance.isDone == false)
+			yield return null;
 		Storage.AssetOperation operation;
 		// initialize
 		operation = SyriRelSingleton<Storage>.Instance.Initialize(localPath, string.Empty);

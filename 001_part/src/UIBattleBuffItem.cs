@@ -37,11 +37,11 @@ public class UIBattleBuffItem : MonoBehaviour {
         sprBuff.spriteName = tblBuff.IconName;
         sprCover.spriteName = tblBuff.IconName;
 
-        // A buff that is already running gets extra time added to its duration. Note that
-        // ProcUpdate reads only its own duration parameter.
+        // A buff that is already running gets extra time added to its duration.
         if (this.duration > 0f) {
             this.duration += duration;
         } else {
+            this.duration = duration;
             coroutine = StartCoroutine(ProcUpdate(duration));
         }
     }
@@ -50,9 +50,9 @@ public class UIBattleBuffItem : MonoBehaviour {
     /// The cover fill goes from 1 down to 0 as elapsedTime approaches duration.
     /// </summary>
     private IEnumerator ProcUpdate(float duration) {
-        while (elapsedTime < duration) {
+        while (elapsedTime < this.duration) {
             elapsedTime += Time.deltaTime;
-            sprCover.fillAmount = 1 - elapsedTime / duration;
+            sprCover.fillAmount = 1 - elapsedTime / this.duration;
             yield return null;
         }
         coroutine = null;

@@ -1,0 +1,14 @@
+public enum AffectType
+{
+	None,
+	Stealth,
+	Piranha,
+	Dash,
+	Fever,
+	Peace,
+	Stun,
+	Insight,
+	SpeedySwim,
+	Fear,
+	Purify,
+}

@@ -1,0 +1,8 @@
+public enum BattleResultType
+{
+	Solo,
+	Tutorial,
+	Team,
+	AI,
+	Survival,
+}

@@ -1,0 +1,5 @@
+public enum BattleState
+{
+	Waiting,
+	Running,
+}

@@ -1,0 +1,7 @@
+public enum CharRarity
+{
+	Normal,
+	Rare,
+	Epic,
+	Legend,
+}

@@ -1,0 +1,4 @@
+public class CharReward
+{
+	public int i;
+}

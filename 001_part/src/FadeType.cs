@@ -1,0 +1,5 @@
+public enum FadeType
+{
+	In,
+	Out,
+}

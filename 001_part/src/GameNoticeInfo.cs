@@ -1,0 +1,5 @@
+public class GameNoticeInfo
+{
+	public string title;
+	public string text;
+}

@@ -1,0 +1,7 @@
+public enum LoginType
+{
+	None,
+	Guest,
+	Google,
+	Facebook,
+}

@@ -1,0 +1,5 @@
+public enum MsgBoxType
+{
+	Ok,
+	Verify,
+}

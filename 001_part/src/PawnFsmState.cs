@@ -1,0 +1,9 @@
+public enum PawnFsmState
+{
+	Spawn,
+	Idle,
+	Move,
+	Peace,
+	Fear,
+	Dead,
+}

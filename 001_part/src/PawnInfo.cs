@@ -1,0 +1,5 @@
+public class PawnInfo
+{
+	public PawnType pawnType;
+	public int charIndex;
+}

@@ -1,0 +1,5 @@
+public enum PawnIslandFsmState
+{
+	Lock,
+	Open,
+}

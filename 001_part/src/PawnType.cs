@@ -1,0 +1,6 @@
+public enum PawnType
+{
+	User,
+	Npc,
+	AI,
+}

@@ -1,0 +1,7 @@
+public enum SceneLoaderState
+{
+	Patch,
+	CreateAccount,
+	Login,
+	Loading,
+}

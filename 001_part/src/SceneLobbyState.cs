@@ -1,0 +1,5 @@
+public enum SceneLobbyState
+{
+	Scene_Load,
+	Play,
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class ScoreReward
+{
+	public int gold;
+	public List<CharReward> chars = new List<CharReward>();
+}

@@ -1,0 +1,8 @@
+public enum SonarType
+{
+	Ally,
+	Enemy,
+	Friend,
+	Infection,
+	First = Ally,
+}

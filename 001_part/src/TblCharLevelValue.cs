@@ -1,0 +1,5 @@
+public class TblCharLevelValue
+{
+	public int Level;
+	public float SkillCooltimeDec;
+}

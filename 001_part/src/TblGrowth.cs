@@ -1,0 +1,5 @@
+public class TblGrowth
+{
+	public int Index;
+	public float Camera;
+}

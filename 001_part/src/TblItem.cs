@@ -1,0 +1,7 @@
+public class TblItem
+{
+	public int Index;
+	public string OpenIcon;
+	public string CloseIcon;
+	public string BodyIcon;
+}

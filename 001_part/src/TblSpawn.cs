@@ -1,0 +1,5 @@
+public class TblSpawn
+{
+	public int BattleMode;
+	public int NpcID;
+}

@@ -1,0 +1,6 @@
+public class TblTier
+{
+	public int Tier;
+	public int TierPoint;
+	public string TierImage;
+}

@@ -1,0 +1,7 @@
+public class UIBattleResult_Quest : UIBattleResultBase
+{
+	public void QuestInfo()
+	{
+		throw new System.NotImplementedException();
+	}
+}

@@ -1,0 +1,7 @@
+public class UILobbyBattle : UIBase
+{
+	public void GoGame(BattleMode mode)
+	{
+		throw new System.NotImplementedException();
+	}
+}

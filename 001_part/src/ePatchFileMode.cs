@@ -1,0 +1,7 @@
+public enum ePatchFileMode
+{
+	INVALID,
+	NEW,
+	MODIFY,
+	DELETE,
+}
