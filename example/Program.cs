@@ -24,6 +24,8 @@ public static class Host
 		cam.AddComponent<Camera>();
 		cam.transform.position = new Vector3(0, 0, -10);
 		UnityEngine.Object.DontDestroyOnLoad(cam);
+		// The book's slot, as the book's prefab holds it (its art is missing here).
+		Resources.Load<UICharBook>("UI/UICharBook").goSlot = Resources.Load<UICharBookSlot>("UI/CharBookSlot").gameObject;
 		new GameObject("MainFrame").AddComponent<MainFrame>();
 	}
 

@@ -24,8 +24,9 @@ public static class GameInfo
 		battleInfo = new BattleInfo();
 	}
 
+	// the player plays the first character of its first deck
 	public static PawnInfo CreatePlayerPawnInfo()
 	{
-		throw new System.NotImplementedException();
+		return new PawnInfo { pawnType = PawnType.User, charIndex = account.deckInv.decks[0][0] };
 	}
 }

@@ -3,6 +3,12 @@ public class MnPlatformManager : SyriRelSingleton<MnPlatformManager>
 {
 	public string userId { get; private set; }
 
+	protected override void Awake()
+	{
+		base.Awake();
+		DontDestroy();
+	}
+
 	public string Login(LoginType type)
 	{
 		userId = type.ToString().ToLower() + "-" + System.Environment.UserName;

@@ -13,6 +13,7 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 		base.RegistDispatcher();
 		PushProtocol(NetProtocol.Login, Recv_Login);
 		PushProtocol(NetProtocol.ScoreReward, Recv_ScoreReward);
+		PushProtocol(NetProtocol.BattleJoin, Recv_BattleJoin);
 	}
 
 	protected override void OnOpen(WebSocket ws)
@@ -83,5 +84,22 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 		foreach (CharSlot slot in ((JArray)body[2]).ToObject<List<CharSlot>>())
 			GameInfo.account.charInv.slots[slot.index] = slot;
 		scoreRewardCallback();
+	}
+
+	// [battle mode]
+	public void Send_BattleJoin(int battleMode)
+	{
+		if (!BeginPacket()) return;
+		PushPacket(battleMode);
+		EndPacket(NetProtocol.BattleJoin, true);
+	}
+
+	// [result, battle server host, port]: the battle connection enters on open
+	void Recv_BattleJoin(string bodyString)
+	{
+		EndBlock();
+		List<object> body = DeserializeObjectToList(bodyString);
+		if (!IsResultSuccess(ToInt32(body[0]), "T_ERROR_UNKNOWN")) return;
+		SyriRelNetBase<NetBattle>.Instance.Connect(ToString(body[1]), ToInt32(body[2]), 0);
 	}
 }

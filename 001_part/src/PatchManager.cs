@@ -349,10 +349,10 @@ yield break;
         data.fileMode = state;
         int idx = _patchList.FindIndex(delegate(PatchFileInfo equal)
         {
-            return equal.fileHash == data.fileHash;
+            return equal.fileName == data.fileName;
         });
         
-        // add only if there is no same file info in the list
+        // add only if the file is not in the list yet (files may share a hash)
         if (idx == -1)
             _patchList.Add(data);
     }

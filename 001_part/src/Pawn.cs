@@ -26,11 +26,31 @@ public class Pawn
 	public Vector3 position { get { return transform.position; } }
 	public Quaternion rotation { get { return transform.rotation; } }
 
-	public bool IsMine() { return mine; }
-	public bool IsMyOwn() { return mine; }
-	public bool IsUser() { return pawnInfo.pawnType == PawnType.User; }
-	public bool IsAI() { return pawnInfo.pawnType == PawnType.AI; }
-	public bool IsEnemy(int team) { return team == 0 || this.team != team; }
+	public bool IsMine()
+	{
+		return mine;
+	}
+
+	public bool IsMyOwn()
+	{
+		return mine;
+	}
+
+	public bool IsUser()
+	{
+		return pawnInfo.pawnType == PawnType.User;
+	}
+
+	public bool IsAI()
+	{
+		return pawnInfo.pawnType == PawnType.AI;
+	}
+
+	// Team 0 is a battle without teams: every other pawn is an enemy.
+	public bool IsEnemy(int team)
+	{
+		return team == 0 || this.team != team;
+	}
 
 	public void SetRunSpeedRate(float rate)
 	{
@@ -65,7 +85,10 @@ public class Pawn
 			SetCurrentState(PawnFsmState.Idle);
 	}
 
-	public bool CanHide() { return pawnInfo.pawnType != PawnType.Npc; }
+	public bool CanHide()
+	{
+		return pawnInfo.pawnType != PawnType.Npc;
+	}
 
 	public void SetHiding(bool hide)
 	{
@@ -74,17 +97,35 @@ public class Pawn
 			SetAlpha(hide ? 0.5f : 1f);
 	}
 
-	public void SetAlpha(float alpha) { this.alpha = alpha; }
-	public void ShowHud(bool show) { hud.SetActive(show); }
-	public void SetAnimationSpeed(float speed) { animationSpeed = speed; }
-	public void SetCurrentState(PawnFsmState state) { fsm.currentState = state; }
+	public void SetAlpha(float alpha)
+	{
+		this.alpha = alpha;
+	}
+
+	public void ShowHud(bool show)
+	{
+		hud.SetActive(show);
+	}
+
+	public void SetAnimationSpeed(float speed)
+	{
+		animationSpeed = speed;
+	}
+
+	public void SetCurrentState(PawnFsmState state)
+	{
+		fsm.currentState = state;
+	}
 
 	public GameObject FindSlot(string slot)
 	{
 		return Util.FindGameObject(fsm.gameObject, slot) ?? fsm.gameObject;
 	}
 
-	public bool HasBuff(AffectType type) { return buffs.ContainsKey(type); }
+	public bool HasBuff(AffectType type)
+	{
+		return buffs.ContainsKey(type);
+	}
 
 	public void AddBuff(TblBuff tblBuff, DateTime finishTime, string attackerSid)
 	{
@@ -92,6 +133,8 @@ public class Pawn
 		if (!buffs.TryGetValue(tblBuff.AffectType, out e))
 			buffs.Add(tblBuff.AffectType, e = new BuffEntity());
 		e.AddBuff(this, tblBuff, finishTime, attackerSid);
+		if (IsMine() && UIManager.Instance.battle.IsVisible())
+			UIManager.Instance.battle.GetComponent<UIBattle>().AddBuff(tblBuff, GameInfo.server.CalcPeriod(finishTime));
 	}
 
 	public void RemoveBuff(AffectType type)
@@ -101,10 +144,15 @@ public class Pawn
 			return;
 		buffs.Remove(type);
 		e.RemoveBuff(this);
+		if (IsMine() && UIManager.Instance.battle.IsVisible())
+			UIManager.Instance.battle.GetComponent<UIBattle>().RemoveBuff(type);
 	}
 
 	// Insight widens the own camera to 1.5 times the growth zoom while it lasts.
-	public void BeginGrowthMapScale() { fsm.StartCoroutine(GrowthMapScale()); }
+	public void BeginGrowthMapScale()
+	{
+		fsm.StartCoroutine(GrowthMapScale());
+	}
 
 	IEnumerator GrowthMapScale()
 	{

@@ -86,9 +86,17 @@ public class SceneBase : MonoBehaviour
 		// The debug keys are a keyboard's; the player has none.
 	}
 
+	// A tap on the map (not over the UI) moves the player to that point at its run speed and tells the battle server.
 	protected bool ProcessPlayerInput()
 	{
-		throw new NotImplementedException();
+		Pawn player = TSingleton<PawnManager>.Instance.player;
+		if (player == null || Input.GetMouseButtonUp(0) == false || UICamera.isOverUI)
+			return false;
+		Vector3 target = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		target.z = 0f;
+		player.MoveToTarget(target, player.runSpeed);
+		SyriRelNetBase<NetBattle>.Instance.Send_Move(player);
+		return true;
 	}
 
 	// A second camera draws the monopoly layer (which the main camera leaves out) over the target.

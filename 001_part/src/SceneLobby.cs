@@ -100,6 +100,7 @@ public class SceneLobby : SceneBase
 		if( GameInfo.battleResultInfo.gotResult )
 		{
 			BattleReward reward = GameInfo.battleResultInfo.battleReward;
+			GameInfo.battleResultInfo.gotResult = false;
 			
 			GameInfo.account.gold += reward.gold;
 			GameInfo.account.tp += reward.tp;

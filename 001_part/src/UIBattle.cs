@@ -23,13 +23,6 @@ public class UIBattle : UIBase
 		sonar.Set(type, target, player, pawn);
 	}
 
-	public void HideSonar(Pawn pawn)
-	{
-		UISonarPoint sonar;
-		if (sonars.TryGetValue(pawn, out sonar))
-			sonar.SetVisible(false);
-	}
-
 	// An icon per buff type on the player; adding it again while shown extends it.
 	public void AddBuff(TblBuff tblBuff, float duration)
 	{

@@ -34,6 +34,7 @@ public class UIBattleResult_ver2 : UIBase {
 	/// </summary>
 	IEnumerator Waiting()
 	{
+		timer = 10;
 		while(true)
 		{
 			lblTimer.text = timer.ToString();

@@ -23,7 +23,7 @@ public class UIManager : TSingleton<UIManager>
 	public UIHandle stage = new UIHandle("UIStage", typeof(UIBase));
 	public UIHandle battleResult_ver2 = new UIHandle("UIBattleResult_ver2", typeof(UIBattleResult_ver2));
 	public UIHandle result = new UIHandle("UIResult", typeof(UIBase));
-	public UIHandle tutorials = new UIHandle("UITutorials", typeof(UIBase));
+	public UIHandle tutorials = new UIHandle("UITutorials", typeof(UITutorials));
 	public UIHandle option = new UIHandle("UIOption", typeof(UIBase));
 	public UIHandle store = new UIHandle("UIStore", typeof(UIBase));
 	public UIHandle clan = new UIHandle("UIClan", typeof(UIBase));

@@ -80,6 +80,8 @@ public partial class GameServer
 		if (!ctx.Request.IsWebSocketRequest)
 		{
 			string path = Path.Combine(root, Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath).TrimStart('/'));
+			if (ServePatchList(ctx, path))
+				return;
 			ctx.Response.StatusCode = File.Exists(path) ? 200 : 404;
 			if (File.Exists(path))
 				ctx.Response.OutputStream.Write(File.ReadAllBytes(path));
@@ -111,9 +113,14 @@ public partial class GameServer
 					await Dispatch(s, (NetProtocol)packet.protocol, Decode(packet));
 			}
 		}
-		catch (Exception) { }
+		catch (Exception e)
+		{
+			if (!(e is WebSocketException))
+				Console.WriteLine("server stand-in: " + e);
+		}
 		lock (sessions)
 			sessions.Remove(s);
+		ctx.Response.Abort();
 	}
 
 	Task Dispatch(Session s, NetProtocol protocol, List<object> body)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using SM = UnityEngine.SceneManagement.SceneManager;
 using Xunit;
 
 public class LobbyTests
@@ -11,7 +12,7 @@ public class LobbyTests
 	static List<Pawn> Pawns(Predicate<Pawn> f) { return PawnManager.Instance.pawns.FindAll(f); }
 	static GameObject island;
 
-	// The lobby map scene's content, as the engine loads it.
+	// The lobby map, as the engine loads its scene.
 	static void Map(Scene s, LoadSceneMode m)
 	{
 		if (s.name != "lobby")
@@ -45,8 +46,8 @@ public class LobbyTests
 		GameInfo.isNotFirstLogin = false;
 		Storage.Instance.Initialize(Path.Combine(Application.persistentDataPath, "none"), "");
 		UI.loader.Show();
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Map;
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += Map;
+		SM.sceneLoaded -= Map;
+		SM.sceneLoaded += Map;
 		SceneManager.Instance.SetNextScene(typeof(SceneLobby), 100);
 		Assert.True(Engine.Run(() => SceneManager.Instance.current is SceneLobby && Equals(SceneLobbyState.Play, SceneManager.Instance.current.currentState), 5f));
 	}
@@ -58,7 +59,8 @@ public class LobbyTests
 		List<Pawn> users = Pawns(p => p.IsUser());
 		Assert.Equal(new[] { 1, 2, 3, 4 }, users.ConvertAll(p => p.pawnInfo.charIndex).ToArray());
 		Assert.All(users, p => Assert.InRange(p.position.x, 3f, 5f));
-		Assert.Equal(2, Pawns(p => !p.IsUser()).Count);
+		Assert.Equal(2, SpawnManager.Instance.entities.Count);
+		Assert.All(Pawns(p => !p.IsUser()), p => Assert.True(p.tblChar.Npc));
 		Assert.True(UI.lobby.IsVisible() && UI.islandView.IsVisible() && UI.gmNotice.IsVisible() && GameInfo.isNotFirstLogin);
 		Assert.False(UI.loader.IsVisible());
 		Assert.Equal(1f, UI.loader.GetComponent<UILoader>().sprProgress.fillAmount);
@@ -77,17 +79,18 @@ public class LobbyTests
 		Func<Vector3, int> npcsAt = w => Pawns(p => !p.IsUser() && p.position == w).Count;
 		Action<Vector3, bool> tap = (w, ui) => { Engine.Tap(Camera.main.WorldToScreenPoint(w), ui); Engine.Step(); };
 
+		Vector3 g = new Vector3(0, 3), i = island.transform.position;
 		tap(c.position, false);
 		Assert.True(c.HasBuff(AffectType.Stealth) && c.alpha == 0.3f && lobby.goSkillInfo.activeSelf);
-		tap(new Vector3(0, 3), true);
-		Assert.Equal(0, npcsAt(new Vector3(0, 3)));
-		tap(new Vector3(0, 3), false);
-		Assert.Equal(1, npcsAt(new Vector3(0, 3)));
+		tap(g, true);
+		Assert.Equal(0, npcsAt(g));
+		tap(g, false);
+		Assert.Equal(1, npcsAt(g));
 		Assert.False(lobby.goSkillInfo.activeSelf || lobby.goLvTip.activeSelf);
-		tap(new Vector3(0, 4), false);
-		Assert.Equal(0, npcsAt(new Vector3(0, 4)));
+		tap(g / 2, false);
+		Assert.Equal(0, npcsAt(g / 2));
 
-		tap(island.transform.position, false);
+		tap(i, false);
 		Assert.True(UI.islandInfo.IsVisible());
 		Assert.Equal(PawnIslandFsmState.Open, island.GetComponent<PawnIsland>().currentState);
 		Engine.Run(() => false, 0.6f);
@@ -95,7 +98,7 @@ public class LobbyTests
 		Assert.Equal(0, npcsAt(c.position));
 		UI.islandInfo.Hide();
 		lobby.touchIsland = false;
-		tap(island.transform.position, false);
+		tap(i, false);
 		Assert.False(UI.islandInfo.IsVisible());
 		Assert.Empty(Engine.errors);
 	}

@@ -21,7 +21,10 @@ public class NetTests : IDisposable
 		l.Start();
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
-		server.Start(port, Path.Combine(AppContext.BaseDirectory, "www"));
+		string root = Path.Combine(Path.GetTempPath(), "nettests-www");
+		Directory.CreateDirectory(Path.Combine(root, "patch", Util.GetPlatformName()));
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "www", "config.json"), Path.Combine(root, "config.json"), true);
+		server.Start(port, root);
 		Defines.port = port;
 		Defines.configPath = "http://localhost:" + port + "/config.json";
 		Defines.cdn = "http://localhost:" + port + "/patch";
@@ -38,6 +41,18 @@ public class NetTests : IDisposable
 		Application.version = "1.0.0";
 	}
 
+	// steps frames until cond holds or 20 s of real time pass (the network keeps real time)
+	static bool Wait(Func<bool> cond)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(20);
+		while (!cond() && DateTime.UtcNow < end)
+		{
+			Engine.Step();
+			Thread.Sleep(5);
+		}
+		return cond();
+	}
+
 	static void CloseReserved()
 	{
 		SyriRelNetBase<NetLobby>.Instance.disconnectReserved = true;
@@ -46,16 +61,16 @@ public class NetTests : IDisposable
 
 	static void LogInAsGuest()
 	{
-		Assert.True(Engine.Run(() => Scene != null && SceneLoaderState.CreateAccount.Equals(Scene.currentState), 10), Host.Screen() + string.Join("\n", Engine.errors));
+		Assert.True(Wait(() => Scene != null && SceneLoaderState.CreateAccount.Equals(Scene.currentState)));
 		Host.Press("UILoader", "OnGuest", null);
-		Assert.True(Engine.Run(() => Scene is SceneLobby, 10), Host.Screen() + string.Join("\n", Engine.errors));
+		Assert.True(Wait(() => Scene is SceneLobby));
 	}
 
 	static void AssertBackToFirstScene()
 	{
-		Assert.True(Engine.Run(() => UI.msgBox.IsVisible(), 2));
+		Assert.True(Wait(() => UI.msgBox.IsVisible()));
 		Assert.Equal(Tm.Text("T_UI_DISCONNECTED"), UI.msgBox.GetComponent<UIMsgBox>().lblText.text);
-		Assert.True(Engine.Run(() => Scene is SceneIntro, 5));
+		Assert.True(Wait(() => Scene is SceneIntro));
 		Assert.Null(GameInfo.account._id);
 	}
 
@@ -74,8 +89,21 @@ public class NetTests : IDisposable
 
 		CloseReserved();
 		Host.Boot(Path.Combine(Path.GetTempPath(), "nettests"));
-		Assert.True(Engine.Run(() => Scene is SceneLobby, 15));
+		Assert.True(Wait(() => Scene is SceneLobby));
 		Assert.Equal(a._id, GameInfo.account._id);
+	}
+
+	// header: whole length and protocol, little endian; the body as the protocol's ProtocolInfo says
+	[Fact]
+	public void A_body_goes_plain_encrypted_or_gzipped_by_protocol()
+	{
+		byte[] plain = GameServer.Encode(NetProtocol.LobbyAddress, "[1]");
+		Assert.Equal(new byte[] { 7, 0, 100, 0, (byte)'[', (byte)'1', (byte)']' }, plain);
+		byte[] encrypted = new AsyncNet.Packet(GameServer.Encode(NetProtocol.ScoreReward, "[1]")).GetBodyBytes();
+		Assert.Equal("[1]", System.Text.Encoding.UTF8.GetString(CryptoNet.decrypt(encrypted, Defines.cipherKey, Defines.cipherIV)));
+		byte[] gzipped = CryptoNet.decrypt(new AsyncNet.Packet(GameServer.Encode(NetProtocol.Login, "[1]")).GetBodyBytes(), Defines.cipherKey, Defines.cipherIV);
+		Assert.Equal(new byte[] { 0x1f, 0x8b }, gzipped[0..2]);
+		Assert.Equal(new List<object> { 1L }, GameServer.Decode(new AsyncNet.Packet(GameServer.Encode(NetProtocol.Login, "[1]"))));
 	}
 
 	[Fact]
@@ -84,14 +112,14 @@ public class NetTests : IDisposable
 		LogInAsGuest();
 		bool called = false;
 		SyriRelNetBase<NetLobby>.Instance.Send_ScoreReward(2, 100, new List<int> { 3, 1 }, () => called = true);
-		Assert.True(Engine.Run(() => called, 5));
+		Assert.True(Wait(() => called));
 		Assert.Equal(1100, GameInfo.account.gold);
 		Assert.Equal(1, GameInfo.account.charInv.GetCharSlot(3).count);
 		Assert.Equal(2, GameInfo.account.charInv.GetCharSlot(1).count);
 
 		called = false;
 		SyriRelNetBase<NetLobby>.Instance.Send_ScoreReward(2, 5000, new List<int>(), () => called = true);
-		Assert.True(Engine.Run(() => UI.msgBox.IsVisible(), 5));
+		Assert.True(Wait(() => UI.msgBox.IsVisible()));
 		Assert.Equal(Tm.Text("T_ERROR_BAD_REQUEST"), UI.msgBox.GetComponent<UIMsgBox>().lblText.text);
 		Assert.False(called);
 		Assert.Equal(1100, GameInfo.account.gold);
@@ -100,7 +128,7 @@ public class NetTests : IDisposable
 	[Fact]
 	public void An_unknown_result_code_shows_the_default_text_with_the_code()
 	{
-		Assert.True(Engine.Run(() => Scene != null && SceneLoaderState.CreateAccount.Equals(Scene.currentState), 10), Host.Screen() + string.Join("\n", Engine.errors));
+		Assert.True(Wait(() => Scene != null && SceneLoaderState.CreateAccount.Equals(Scene.currentState)));
 		Assert.False(SyriRelNetBase<NetLobby>.Instance.IsResultSuccess(77, "T_ERROR_UNKNOWN"));
 		Assert.Equal(string.Format(Tm.Text("T_ERROR_UNKNOWN"), 77), UI.msgBox.GetComponent<UIMsgBox>().lblText.text);
 		Assert.Null(NetErrors.GetErrorMsgInfo(77));
@@ -110,7 +138,7 @@ public class NetTests : IDisposable
 	public void Another_app_version_asks_for_the_update_and_opens_the_market()
 	{
 		Application.version = "0.9.0";
-		Assert.True(Engine.Run(() => UI.msgBox.IsVisible(), 10));
+		Assert.True(Wait(() => UI.msgBox.IsVisible()));
 		Assert.Equal(Tm.Text("T_UI_GOTO_MARKET_FOR_UPDATE"), UI.msgBox.GetComponent<UIMsgBox>().lblText.text);
 		Assert.True(Host.Press("UIMsgBox", "OnOk", null));
 		Assert.True(Application.isQuitting);
@@ -126,7 +154,7 @@ public class NetTests : IDisposable
 		lobby.StopPing();
 		lobby.pingIntervalSec = 0.2f;
 		lobby.BeginPing();
-		Assert.True(Engine.Run(() => lobby.ping > 0, 1));
+		Assert.True(Wait(() => lobby.ping > 0));
 		server.deaf = true;
 		for (int i = 0; i < 40 && lobby.IsConnected(); i++)
 		{

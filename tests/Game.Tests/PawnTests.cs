@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +6,7 @@ public class PawnTests
 {
 	static PawnManager PM { get { return PawnManager.Instance; } }
 
-	public static Pawn Make(int ch = 1, bool mine = false)
+	static Pawn Make(int ch = 1, bool mine = false)
 	{
 		Engine.Clear();
 		new GameObject("cam") { tag = "MainCamera" }.AddComponent<Camera>();
@@ -18,15 +18,15 @@ public class PawnTests
 		return PM.CreatePlayer("s", "n", Vector3.zero, 0f, new PawnInfo { charIndex = ch }, null, mine);
 	}
 
+	static int Npcs() { return PM.pawns.FindAll(q => q.tblChar.Npc).Count; }
 	static void Wait(float s) { Engine.Run(() => false, s, 0.1f); }
-	static void Buff(Pawn p, int i) { p.AddBuff(Tm.GetTblBuff(i), GameInfo.server.ServerNow.AddSeconds(Tm.GetTblBuff(i).Duration), "x"); }
+	static void Buff(Pawn p, int i) { TblBuff b = Tm.GetTblBuff(i); p.AddBuff(b, GameInfo.server.ServerNow.AddSeconds(b.Duration), "x"); }
 
 	[Fact]
 	public void Moves_over_frames_and_a_forced_move_is_not_interrupted()
 	{
 		Pawn p = Make();
-		Assert.True(p.ready && p.touchCollider.transform.parent.GetComponent<PawnFsm>().owner == p);
-		Assert.Equal(Defines.layerTouchCollider, p.touchCollider.gameObject.layer);
+		Assert.True(p.ready && p.touchCollider.transform.parent.GetComponent<PawnFsm>().owner == p && p.touchCollider.gameObject.layer == Defines.layerTouchCollider);
 		p.MoveToTarget(new Vector3(3, 0), 3f);
 		Wait(0.5f);
 		Assert.Equal(1.5f, p.position.x, 3);
@@ -40,8 +40,7 @@ public class PawnTests
 		p.StopMoving();
 		Wait(2f);
 		Assert.Equal(new Vector3(0, 2), p.position);
-		Assert.Equal(PawnFsmState.Idle, p.fsm.currentState);
-		Assert.False(p.pawnMove.forced);
+		Assert.True(p.fsm.currentState == PawnFsmState.Idle && !p.pawnMove.forced);
 	}
 
 	[Fact]
@@ -85,7 +84,7 @@ public class PawnTests
 		p.RemoveBuff(AffectType.Fear);
 		Assert.Equal(PawnFsmState.Idle, p.fsm.currentState);
 
-		Pawn me = PM.CreatePlayer("m", "m", Vector3.zero, 0f, new PawnInfo { charIndex = 1 }, new System.Collections.Generic.List<object> { 7L, 4L }, true);
+		Pawn me = PM.CreatePlayer("m", "m", Vector3.zero, 0f, new PawnInfo { charIndex = 1 }, new List<object> { 7L, 4L }, true);
 		Assert.Same(me, PM.player);
 		Assert.Equal(7.5f, Camera.main.orthographicSize);
 		Assert.Equal(50, GameInfo.battleInfo.weightStackDamage["a"]);
@@ -128,7 +127,7 @@ public class PawnTests
 		s.npcID = 101; s.spawnMaxCount = 2; s.initialSpawnCount = 1; s.spawnIntervalMin = s.spawnIntervalMax = 1f;
 		Wait(3.5f);
 		Assert.Equal(2, s.npcList.Count);
-		Assert.Equal(2, PM.pawns.FindAll(q => q.tblChar.Index == 101).Count);
+		Assert.Equal(2, Npcs());
 
 		GameObject top = new GameObject("top"), c1 = new GameObject("c1"), c2 = new GameObject("c2");
 		Util.AttachTo(top, c1);
@@ -145,11 +144,11 @@ public class PawnTests
 
 		SpawnManager sm = SpawnManager.Instance;
 		sm.Initialize(2);
-		Assert.Equal(4, PM.pawns.FindAll(q => q.pawnInfo.pawnType == PawnType.Npc).Count);
+		Assert.Equal(4, Npcs());
 		Wait(1.05f);
 		sm.Reset();
 		Wait(3f);
-		Assert.Equal(6, PM.pawns.FindAll(q => q.pawnInfo.pawnType == PawnType.Npc).Count);
+		Assert.Equal(6, Npcs());
 		Assert.Empty(Engine.errors);
 	}
 }

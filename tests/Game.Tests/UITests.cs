@@ -124,7 +124,7 @@ public class UITests
 		Assert.False(UI.block.IsVisible() || UI.waiting.IsVisible());
 
 		UIManager.RefreshLobbyToggle(false);
-		Assert.Null(UI.lobby.gameObject);
+		Assert.True(UI.lobby.gameObject == null);
 		UI.lobby.LoadAsync();
 		UIManager.RefreshLobbyToggle(false);
 		Assert.False(UI.lobby.GetComponent<UI_Lobby>().goToggles.GetComponent<UIButton>().isEnabled);

@@ -1,0 +1,107 @@
+// The battle side of the server stand-in. The lobby's join names this same address as the battle server; a battle per
+// mode gathers whoever enters while it waits, starts after waitSeconds (BattleStart) and ends playSeconds later with a
+// result per user: the score is the distance its moves covered (hundredths), the reward the battle score table's row.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+public partial class GameServer
+{
+	class Battle
+	{
+		public int mode;
+		public DateTime begin;
+		public Dictionary<Session, UserInfoRecord> users = new Dictionary<Session, UserInfoRecord>();
+	}
+
+	public double waitSeconds = 3, playSeconds = 5;
+	readonly Dictionary<Session, Battle> battleOf = new Dictionary<Session, Battle>();
+	readonly Dictionary<int, Battle> waiting = new Dictionary<int, Battle>();
+	readonly List<TblBattleMode> modes = JsonConvert.DeserializeObject<List<TblBattleMode>>(File.ReadAllText(Path.Combine(tables, "BattleMode.json")));
+
+	partial void OnBattle(Session s, NetProtocol protocol, List<object> body)
+	{
+		Battle b;
+		lock (battleOf)
+		{
+			battleOf.TryGetValue(s, out b);
+			switch (protocol)
+			{
+				case NetProtocol.BattleJoin: // [mode] -> [result, host, port]
+					_ = s.Send(protocol, s.account == null ? NetErrors.notLoggedIn : 1, s.host, s.port);
+					break;
+				case NetProtocol.BattleEnter: // [account id, nick, mode] -> [result, mode, state, begin, sid, pos, angle, buffs, team, users]
+					_ = s.Send(protocol, Enter(s, (string)body[0], Convert.ToInt32(body[2])));
+					break;
+				case NetProtocol.BattleReady:
+					_ = s.Send(protocol, b == null ? NetErrors.badRequest : 1);
+					break;
+				case NetProtocol.Move: // [sid, pos, target]
+					if (b == null || DateTime.UtcNow < b.begin)
+						return;
+					JArray p = (JArray)body[1], t = (JArray)body[2];
+					b.users[s].score += (int)Math.Sqrt(Math.Pow((int)t[0] - (int)p[0], 2) + Math.Pow((int)t[1] - (int)p[1], 2));
+					b.users[s].weight++;
+					break;
+				case NetProtocol.BattleExit:
+					if (b != null)
+						b.users.Remove(s);
+					battleOf.Remove(s);
+					_ = s.Send(protocol, b == null ? NetErrors.badRequest : 1);
+					break;
+			}
+		}
+	}
+
+	object[] Enter(Session s, string id, int mode)
+	{
+		lock (accounts)
+			if (!accounts.ContainsKey(id))
+				return new object[] { NetErrors.notLoggedIn };
+		if (mode == 100 || !modes.Exists(m => m.Index == mode))
+			return new object[] { NetErrors.badRequest };
+		Battle b;
+		if (!waiting.TryGetValue(mode, out b))
+		{
+			waiting[mode] = b = new Battle { mode = mode, begin = DateTime.UtcNow.AddSeconds(waitSeconds) };
+			_ = Run(b);
+		}
+		int n = b.users.Count;
+		b.users[s] = new UserInfoRecord { _id = id, pawnType = PawnType.User, team = n % 2 + 1 };
+		battleOf[s] = b;
+		return new object[] { 1, mode, (int)BattleState.Waiting, new DateTimeOffset(b.begin).ToUnixTimeMilliseconds(), "u" + n,
+			new[] { n * 200, 0 }, n * 90, new int[0], n % 2 + 1, new List<UserInfoRecord>(b.users.Values) };
+	}
+
+	async Task Run(Battle b)
+	{
+		await Task.Delay(TimeSpan.FromSeconds(waitSeconds));
+		lock (battleOf)
+			waiting.Remove(b.mode);
+		foreach (Session u in Users(b))
+			await u.Send(NetProtocol.BattleStart, 1);
+		await Task.Delay(TimeSpan.FromSeconds(playSeconds));
+		List<UserInfoRecord> records;
+		lock (battleOf)
+		{
+			records = new List<UserInfoRecord>(b.users.Values);
+			foreach (Session u in b.users.Keys)
+				battleOf.Remove(u);
+		}
+		foreach (KeyValuePair<Session, UserInfoRecord> u in b.users)
+		{
+			TblBattleScore row = scores.FindLast(r => r.BattleMode == b.mode && r.Score <= u.Value.score);
+			int index = row == null ? 0 : row.ScoreIndex;
+			await u.Key.Send(NetProtocol.BattleResult, 1, records, new { gold = row == null ? 0 : row.Gold, tp = index * 10, kc = 0, sw = u.Value.score });
+		}
+	}
+
+	List<Session> Users(Battle b)
+	{
+		lock (battleOf)
+			return new List<Session>(b.users.Keys);
+	}
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+public class BattleTests : IDisposable
+{
+	GameServer server = new GameServer { waitSeconds = 2, playSeconds = 2 };
+
+	static UIManager UI { get { return UIManager.Instance; } }
+	static SceneBase Scene { get { return SceneManager.Instance.current; } }
+	static BattleInfo Info { get { return GameInfo.battleInfo; } }
+	static bool In(object state) { return Scene != null && state.Equals(Scene.currentState); }
+
+	// a guest in the lobby of a server stand-in on a free port
+	public BattleTests()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		server.Start(port, Path.Combine(AppContext.BaseDirectory, "www"));
+		Defines.port = port;
+		Defines.configPath = "http://localhost:" + port + "/config.json";
+		Defines.cdn = "http://localhost:" + port + "/patch";
+		CoreTests.Boot();
+		GameInfo.Reset();
+		LocalInfo.playAgree = true;
+		LocalInfo.tutorials = false;
+		Assert.True(Engine.Run(() => In(SceneLoaderState.CreateAccount), 100));
+		Host.Press("UILoader", "OnGuest", null);
+		Assert.True(Engine.Run(() => In(SceneLobbyState.Play), 100), Host.Screen());
+		Engine.errors.Clear(); // the lobby's book screen fails on its placeholder (not the battle's)
+	}
+
+	public void Dispose()
+	{
+		SyriRelNetBase<NetLobby>.Instance.disconnectReserved = SyriRelNetBase<NetBattle>.Instance.disconnectReserved = true;
+		SyriRelNetBase<NetLobby>.Instance.Close();
+		SyriRelNetBase<NetBattle>.Instance.Close();
+		server.Stop();
+	}
+
+	static void Join(BattleMode mode)
+	{
+		UI.lobbyBattle.GetComponent<UILobbyBattle>().GoGame(mode);
+		Assert.True(UI.battleWaiting.IsVisible());
+		Assert.True(Engine.Run(() => Info.sid != null, 100));
+	}
+
+	[Fact]
+	public void A_battle_goes_from_the_lobby_through_waiting_and_play_to_the_result_and_back_with_the_reward_once()
+	{
+		int gold = GameInfo.account.gold, tp = GameInfo.account.tp;
+		GameInfo.battleResultInfo.gotResult = true;
+		Join(BattleMode.Solo);
+		Assert.False(GameInfo.battleResultInfo.gotResult);
+		Assert.True(Info.battleMode == 2 && Info.battleState == BattleState.Waiting && Info.sid == "u0" && Info.team == 1);
+		Assert.True(Info.initialPos == Vector3.zero && Info.initialAngle == 0f && (Info.beginTime - GameInfo.server.ServerNow).TotalSeconds > 1);
+		Assert.Empty(Info.initialBuffs);
+		Info.initialBuffs = new List<object> { 5L };
+		UIBattle b = Resources.Load<UIBattle>("UI/UIBattle"); // the buff icon's parts, as its prefab has them
+		b.buffItem.gameObject.AddComponent<UISprite>();
+		new GameObject("spr_cooltime").AddComponent<UISprite>().transform.SetParent(b.buffItem.transform, false);
+		Assert.Equal(GameInfo.account._id, Info.userInfos[0]._id);
+		UIBattleWaiting w = UI.battleWaiting.GetComponent<UIBattleWaiting>();
+		Engine.Step();
+		Assert.Equal(new[] { "Solo", Tm.Text("T_MODE_SOLO_DESC") }, new[] { w.lblTitle.text, w.lblDesc.text });
+		Assert.Matches("^Starting in [12]s$", w.lblWaiting.text);
+		Assert.NotNull(w.texBackground.mainTexture);
+		Assert.True(w.btnWaitingCancel.isEnabled);
+
+		Assert.True(Engine.Run(() => PawnManager.Instance.player != null, 300));
+		Assert.True(Scene is SceneGame && Info.battleState == BattleState.Running);
+		Pawn p = PawnManager.Instance.player;
+		Assert.True(p.mine && p.sid == "u0" && p.HasBuff(AffectType.Peace) && Info.initialBuffs == null);
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 30), Host.Screen());
+		Assert.True(p.battleReady && Info.doneLoading && !UI.battleWaiting.IsVisible());
+		Assert.True(Engine.Run(() => !UI.fade.IsVisible(), 2));
+		Assert.Same(p.transform, Camera.main.GetComponent<TraceCamera2D>().target);
+
+		Engine.Tap(Camera.main.WorldToScreenPoint(p.position + new Vector3(3, 4)), true);
+		Engine.Step();
+		Assert.False(p.pawnMove.moving);
+		Engine.Tap(Camera.main.WorldToScreenPoint(p.position + new Vector3(3, 4)));
+		Engine.Step();
+		Assert.True(p.pawnMove.moving && p.pawnMove.speed == p.runSpeed);
+		Assert.True((p.pawnMove.target - new Vector3(3, 4)).magnitude < 0.01f);
+
+		Assert.True(Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
+		BattleReward r = GameInfo.battleResultInfo.battleReward;
+		Assert.True(GameInfo.battleResultInfo.gotResult && r.sw == 500 && r.gold == 50 && r.tp == 10);
+		UIBattleResult_Alone_Team ui = UI.battleResult_ver2.GetComponent<UIBattleResult_ver2>().uiAlone_Team;
+		Assert.True(Engine.Run(() => ui.btnConfirm.activeSelf, 100));
+		Assert.Equal(new[] { "500", "50", "500", "+ 50" }, new[] { ui.lblScore.text, ui.lblGold.text, ui.lblResult.text, ui.lblBonusGold.text });
+		Assert.Equal(gold + 50, GameInfo.account.gold);
+		Assert.False(SyriRelNetBase<NetBattle>.Instance.IsConnected());
+
+		Assert.True(Engine.Run(() => In(SceneLobbyState.Play), 20));
+		Assert.True(GameInfo.account.gold == gold + 100 && GameInfo.account.tp == tp + 10);
+		SceneBase lobby = Scene;
+		SceneManager.Instance.GotoLobby();
+		Assert.True(Engine.Run(() => Scene != lobby && In(SceneLobbyState.Play), 20));
+		Assert.Equal(gold + 100, GameInfo.account.gold);
+
+		// a second battle: a new battle connection, and its result screen counts from 10 again
+		Join(BattleMode.Solo);
+		Assert.True(Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
+		Assert.Equal("10", UI.battleResult_ver2.GetComponent<UIBattleResult_ver2>().lblTimer.text);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void Cancel_while_waiting_goes_back_to_the_lobby_and_the_battle_does_not_start()
+	{
+		Join(BattleMode.Team);
+		UIBattleWaiting w = UI.battleWaiting.GetComponent<UIBattleWaiting>();
+		Engine.Step();
+		Assert.True(w.btnWaitingCancel.isEnabled);
+		Assert.True(Host.Press("UIBattleWaiting", "OnWaitingCancel", null));
+		Assert.True(Engine.Run(() => !UI.battleWaiting.IsVisible() && In(SceneLobbyState.Play), 20));
+		Assert.False(SyriRelNetBase<NetBattle>.Instance.IsConnected());
+		Assert.False(Engine.Run(() => Scene is SceneGame, 150));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void A_dead_entry_waits_for_the_revival_screen_then_plays_without_a_player()
+	{
+		Join(BattleMode.First);
+		Info.dead = true;
+		Info.reviveCount = 1;
+		UI.revival.isLoading = true;
+		Assert.True(Engine.Run(() => In(SceneGameState.Wait_Dead) && UI.revival.IsVisible(), 300));
+		Assert.False(Engine.Run(() => In(SceneGameState.Play), 3));
+		Assert.Null(PawnManager.Instance.player);
+		Assert.True(Camera.main.transform.position.x == 0f && Camera.main.transform.position.z == -10f);
+		UI.revival.isLoading = false;
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 3));
+		Assert.True(Info.doneLoading && UI.tutorials.IsVisible());
+		Assert.Equal(Tm.Text("T_TUTORIALS_TOUCH"), UI.tutorials.GetComponent<UITutorials>().lblText.text);
+		Engine.Tap(new Vector3(10, 10));
+		Engine.Step();
+		Assert.Empty(Engine.errors);
+	}
+
+	// the screen by result type, with records made here: team by the teams' weights, quest with no bonus (mode 6)
+	[Theory]
+	[InlineData(3, 5, 4, "Win")]
+	[InlineData(3, 4, 4, "Draw")]
+	[InlineData(3, 3, 4, "Lose")]
+	[InlineData(6, 3, 4, null)]
+	public void The_result_screen_shows_the_records_by_the_modes_result_type(int mode, int myWeight, int otherWeight, string result)
+	{
+		GameInfo.battleInfo = new BattleInfo { battleMode = mode };
+		Info.userInfos.Add(new UserInfoRecord { _id = GameInfo.account._id, score = 300, team = 1, weight = myWeight });
+		Info.userInfos.Add(new UserInfoRecord { _id = "other", score = 900, team = 2, weight = otherWeight });
+		GameInfo.battleResultInfo = new BattleResultInfo { gotResult = true, battleReward = new BattleReward { gold = 7 } };
+		UI.battleResult_ver2.Show();
+		UIBattleResult_ver2 v = UI.battleResult_ver2.GetComponent<UIBattleResult_ver2>();
+		UIBattleResult_Alone_Team team = v.uiAlone_Team;
+		UIBattleResult_Quest quest = v.uiQuest;
+		Assert.Equal(new[] { "300", "7", "+ 0" }, mode == 6 ? new[] { quest.lblScore.text, quest.lblGold.text, quest.lblBonusGold.text }
+			: new[] { team.lblScore.text, team.lblGold.text, team.lblBonusGold.text });
+		Assert.True((mode == 6 ? quest.btnConfirm : team.btnConfirm).activeSelf);
+		if (result != null)
+			Assert.Equal(result, team.lblResult.text);
+		Assert.Empty(Engine.errors);
+	}
+}
