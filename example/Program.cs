@@ -1,7 +1,7 @@
 // The host's part, as the Unity player does it: sets up the stand-in engine, adds the start (MainFrame) and runs frames.
 // It prints the screen when it changes and takes typed commands:
 //   tap X Y                      a tap at a screen point (add "ui" for a tap over the UI)
-//   press Component Method [Obj] a button press on a visible screen (Obj: the name of a child object passed to the method)
+//   press Component Method [Arg] a button press on a visible screen (Arg: an enum value, or the name of a child object)
 //   wait S                       let S seconds pass before the next command
 //   quit
 using System;
@@ -52,8 +52,9 @@ public static class Host
 			if (m == null)
 				return false;
 			object[] args = m.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray();
-			if (arg != null && args.Length > 0)
-				args[0] = b.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
+			Type type = args.Length > 0 ? m.GetParameters()[0].ParameterType : null;
+			if (arg != null && type != null)
+				args[0] = type.IsEnum ? Enum.Parse(type, arg) : b.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
 			m.Invoke(b, args);
 			return true;
 		}

@@ -113,6 +113,8 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		List<object> body = DeserializeObjectToList(bodyString);
 		GameInfo.battleInfo.userInfos = ((JArray)body[1]).ToObject<List<UserInfoRecord>>();
 		GameInfo.battleResultInfo = new BattleResultInfo { gotResult = true, battleReward = ((JObject)body[2]).ToObject<BattleReward>(), battleResult = new BattleResult(), stageClearReward = new StageClearReward() };
+		if (GameInfo.battleInfo.battleMode == (int)BattleMode.First)
+			LocalInfo.tutorials = false;
 		Leave();
 		TSingleton<UIManager>.Instance.battleResult_ver2.Show();
 	}

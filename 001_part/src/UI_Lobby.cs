@@ -39,6 +39,11 @@ public class UI_Lobby : UIBase
 		goLvTip.SetActive(false);
 	}
 
+	public void OnButton_Battle()
+	{
+		TSingleton<UIManager>.Instance.lobbyBattle.Show();
+	}
+
 	public void OnButton_CharBook()
 	{
 		TSingleton<UIManager>.Instance.charBook.Show();

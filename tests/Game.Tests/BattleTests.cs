@@ -33,7 +33,6 @@ public class BattleTests : IDisposable
 		Assert.True(Engine.Run(() => In(SceneLoaderState.CreateAccount), 100));
 		Host.Press("UILoader", "OnGuest", null);
 		Assert.True(Engine.Run(() => In(SceneLobbyState.Play), 100), Host.Screen());
-		Engine.errors.Clear(); // the lobby's book screen fails on its placeholder (not the battle's)
 	}
 
 	public void Dispose()
