@@ -16,8 +16,10 @@ public class PawnFsm : MonoBehaviour
 			currentState = PawnFsmState.Idle;
 	}
 
+	// The own pawn's spawn: the screen fades in on it.
 	public void PlayCreateMine()
 	{
+		UIManager.Fade(FadeType.In, 1f);
 		StartCoroutine(PlaySpawn());
 	}
 

@@ -182,7 +182,6 @@ public class SceneGame : SceneBase
 		Pawn player = TSingleton<PawnManager>.Instance.player;		
 		player.fsm.fnCompletedSpawn = OnCompletedSpawnPlayer;		
 		player.fsm.PlayCreateMine();
-		UIManager.Fade(FadeType.In, 1f);
 
 		TraceCamera2D traceCamera = Util.AddComponent<TraceCamera2D>(Camera.main.gameObject);
 		if (traceCamera != null)

@@ -143,6 +143,9 @@ public class BattleTests : IDisposable
 		Assert.Equal(Tm.Text("T_TUTORIALS_TOUCH"), UI.tutorials.GetComponent<UITutorials>().lblText.text);
 		Engine.Tap(new Vector3(10, 10));
 		Engine.Step();
+		LocalInfo.tutorials = true;
+		Assert.True(Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
+		Assert.False(LocalInfo.tutorials);
 		Assert.Empty(Engine.errors);
 	}
 
