@@ -11,7 +11,7 @@ public static class EffectManager
 	public static void LoadEffects(bool battle = false)
 	{
 		names.Clear();
-		foreach (TblBuff tblBuff in Tm.LoadTable<TblBuff>("Buff"))
+		foreach (TblBuff tblBuff in Tm.buffs)
 			if (string.IsNullOrEmpty(tblBuff.Effect1) == false)
 				names.Add(tblBuff.Effect1);
 	}

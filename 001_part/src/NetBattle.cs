@@ -25,12 +25,16 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 
 	protected override void OnClosed(WebSocket ws, UInt16 code, string message)
 	{
+		if (this.ws != null && ws != this.ws)
+			return;
 		if (!disconnectReserved)
 			ShowCloseMsgAndGoToFirst();
 	}
 
 	protected override void OnError(WebSocket ws, Exception ex)
 	{
+		if (this.ws != null && ws != this.ws)
+			return;
 		if (!disconnectReserved)
 			ShowCloseMsgAndGoToFirst();
 	}

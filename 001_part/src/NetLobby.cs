@@ -25,12 +25,16 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 
 	protected override void OnClosed(WebSocket ws, UInt16 code, string message)
 	{
+		if (this.ws != null && ws != this.ws)
+			return;
 		if (!disconnectReserved)
 			ShowCloseMsgAndGoToFirst();
 	}
 
 	protected override void OnError(WebSocket ws, Exception ex)
 	{
+		if (this.ws != null && ws != this.ws)
+			return;
 		if (!disconnectReserved)
 			ShowCloseMsgAndGoToFirst();
 	}
@@ -80,7 +84,6 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 		List<object> body = DeserializeObjectToList(bodyString);
 		if (!IsResultSuccess(ToInt32(body[0]), "T_ERROR_UNKNOWN")) return;
 
-		GameInfo.account.gold = ToInt32(body[1]);
 		foreach (CharSlot slot in ((JArray)body[2]).ToObject<List<CharSlot>>())
 			GameInfo.account.charInv.slots[slot.index] = slot;
 		scoreRewardCallback();

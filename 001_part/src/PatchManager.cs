@@ -133,6 +133,7 @@ public class PatchManager : SyriRelSingleton<PatchManager>
     {
         completedCount = 0;
         isDone = false;
+        _patchList.Clear(); _hostPatchList.Clear(); _localPatchList.Clear();
     }
     #endregion METHOD
     #region EVENT

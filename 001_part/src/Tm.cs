@@ -12,7 +12,7 @@ public class Tm : TSingleton<Tm>
 
 	static Dictionary<string, string> texts = new Dictionary<string, string>();
 	static List<TblSkill> skills;
-	static List<TblBuff> buffs;
+	public static List<TblBuff> buffs;
 	static List<TblItem> items;
 	static List<TblBattleMode> modes;
 	static List<TblSpawn> spawns;

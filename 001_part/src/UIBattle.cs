@@ -54,6 +54,18 @@ public class UIBattle : UIBase
 		return go;
 	}
 
+	// The marks and icons are the battle's: they go when the screen is hidden.
+	public override void OnHide(object custom)
+	{
+		foreach (UISonarPoint s in sonars.Values)
+			Destroy(s.goRoot);
+		foreach (UIBattleBuffItem b in buffs.Values)
+			Destroy(b.gameObject);
+		sonars.Clear();
+		buffs.Clear();
+		base.OnHide(custom);
+	}
+
 	public void UIFeverActive(bool active)
 	{
 		goFever.SetActive(active);

@@ -103,8 +103,15 @@ public class UIManager : TSingleton<UIManager>
 
 	public static void ShowMsgDisconnected(string text, int seconds, Action onDone)
 	{
+		UIMsgBox box = Instance.msgBox.GetComponent<UIMsgBox>();
+		// another connection lost while the message counts down is called back when it ends
+		if (Instance.msgBox.IsVisible() && box.counting)
+		{
+			box.onOk += onDone;
+			return;
+		}
 		Instance.msgBox.Show();
-		Instance.msgBox.GetComponent<UIMsgBox>().Set(text, onDone, true, seconds);
+		box.Set(text, onDone, true, seconds);
 	}
 
 	public static void BlockScreen(bool block)

@@ -8,7 +8,8 @@ public class UIMsgBox : UIBase
 	public UILabel lblText;
 	public GameObject btnOk;
 
-	Action onOk;
+	public Action onOk;
+	public bool counting { get; private set; }
 	bool closeOnOk;
 
 	public void Set(string text, Action onOk, bool closeOnOk, float closeAfter)
@@ -17,6 +18,7 @@ public class UIMsgBox : UIBase
 		lblText.text = text;
 		this.onOk = onOk;
 		this.closeOnOk = closeOnOk;
+		counting = closeAfter > 0f;
 		btnOk.SetActive(closeAfter <= 0f);
 		if (closeAfter > 0f)
 			StartCoroutine(CloseAfter(closeAfter));
@@ -32,6 +34,7 @@ public class UIMsgBox : UIBase
 	{
 		Action a = onOk;
 		onOk = null;
+		counting = false;
 		if (closeOnOk)
 			TSingleton<UIManager>.Instance.msgBox.Hide();
 		if (a != null)

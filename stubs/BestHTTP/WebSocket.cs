@@ -108,12 +108,6 @@ namespace BestHTTP.WebSocket
 			Enqueue(() => ws.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Binary, true, CancellationToken.None));
 		}
 
-		public void Send(string message)
-		{
-			byte[] data = Encoding.UTF8.GetBytes(message);
-			Enqueue(() => ws.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Text, true, CancellationToken.None));
-		}
-
 		public void Close()
 		{
 			Close(1000, "");

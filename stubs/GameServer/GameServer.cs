@@ -143,7 +143,7 @@ public partial class GameServer
 		}
 	}
 
-	// The battle side (join, enter, ready, move, exit, result): issue 9.
+	// The battle side (join, enter, ready, move, exit, result): GameServerBattle.cs.
 	partial void OnBattle(Session s, NetProtocol protocol, List<object> body);
 
 	// [stored account id or "", login type, platform id or ""] -> [result, account, server time (ms), created]

@@ -59,7 +59,7 @@ public partial class GameServer
 	object[] Enter(Session s, string id, int mode)
 	{
 		lock (accounts)
-			if (!accounts.ContainsKey(id))
+			if (!accounts.TryGetValue(id, out s.account))
 				return new object[] { NetErrors.notLoggedIn };
 		if (mode == 100 || !modes.Exists(m => m.Index == mode))
 			return new object[] { NetErrors.badRequest };
@@ -94,8 +94,13 @@ public partial class GameServer
 		foreach (KeyValuePair<Session, UserInfoRecord> u in b.users)
 		{
 			TblBattleScore row = scores.FindLast(r => r.BattleMode == b.mode && r.Score <= u.Value.score);
-			int index = row == null ? 0 : row.ScoreIndex;
-			await u.Key.Send(NetProtocol.BattleResult, 1, records, new { gold = row == null ? 0 : row.Gold, tp = index * 10, kc = 0, sw = u.Value.score });
+			int gold = row == null ? 0 : row.Gold, tp = row == null ? 0 : row.ScoreIndex * 10;
+			lock (accounts)
+			{
+				u.Key.account["gold"] = (int)u.Key.account["gold"] + gold;
+				u.Key.account["tp"] = (int)u.Key.account["tp"] + tp;
+			}
+			await u.Key.Send(NetProtocol.BattleResult, 1, records, new { gold, tp, kc = 0, sw = u.Value.score });
 		}
 	}
 

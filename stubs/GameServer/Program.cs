@@ -1,3 +1,4 @@
+// Stand-in for the game's servers: the program that starts them (GameServer.cs).
 using System;
 using System.IO;
 using System.Threading;

@@ -91,7 +91,7 @@ namespace UnityEngine
 		bool playing;
 		double end;
 		public float volume = 1f;
-		public bool loop, mute;
+		public bool loop;
 		public AudioClip clip;
 		public AudioClip lastOneShot { get; private set; }
 		public bool isPlaying { get { return playing && (loop || Time.t < end); } }
@@ -122,15 +122,11 @@ namespace UnityEngine
 		}
 		internal static void Reload() { values = null; }
 		static string Get(string key) { string v; return Values.TryGetValue(key, out v) ? v : null; }
-		static void Set(string key, string v) { Values[key] = v; Save(); }
+		static void Set(string key, string v) { Values[key] = v; }
 		public static int GetInt(string key, int def = 0) { string v = Get(key); return v == null ? def : int.Parse(v); }
-		public static float GetFloat(string key, float def = 0f) { string v = Get(key); return v == null ? def : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
 		public static string GetString(string key, string def = "") { return Get(key) ?? def; }
 		public static void SetInt(string key, int v) { Set(key, v.ToString()); }
-		public static void SetFloat(string key, float v) { Set(key, v.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string v) { Set(key, v); }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save()
 		{
@@ -172,7 +168,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float orthographicSize = 5f;
-		public bool orthographic = true;
 		public int cullingMask = -1;
 		public static Camera main
 		{

@@ -33,7 +33,7 @@ namespace UnityEngine
 			if (tapPending)
 			{
 				tapPending = false;
-				Input.mouseUp = Input.mouseDown = true;
+				Input.mouseUp = true;
 				Input.mousePosition = tapPos;
 				Input.tapOverUI = tapOverUI;
 			}
@@ -60,7 +60,7 @@ namespace UnityEngine
 			destroys.RemoveAll(d => d.Value <= Time.t + 1e-6);
 			foreach (var d in due) DestroyNow(d.Key);
 			all.RemoveAll(g => g.destroyed);
-			Input.mouseUp = Input.mouseDown = false;
+			Input.mouseUp = false;
 			Input.tapOverUI = false;
 		}
 
@@ -88,7 +88,7 @@ namespace UnityEngine
 			errors.Clear();
 			pendingScene = null;
 			tapPending = false;
-			Input.mouseUp = Input.mouseDown = Input.tapOverUI = false;
+			Input.mouseUp = Input.tapOverUI = false;
 			Time.t = 0;
 			Time.frameCount = 0;
 			Time.deltaTime = 0;
@@ -197,12 +197,13 @@ namespace UnityEngine
 			foreach (var c in src.components)
 			{
 				if (c is Transform) continue;
-				var copy = (Component)c.CloneRaw();
+				// A new component with its own field initializers; the public (serialized) fields are copied, as Unity does.
+				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
 				copy.go = go;
-				var b = copy as Behaviour;
-				if (b != null) b.awoken = false;
-				var m = copy as MonoBehaviour;
-				if (m != null) m.started = false;
+				for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
+					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+						f.SetValue(copy, f.GetValue(c));
+				if (c is Behaviour) ((Behaviour)copy).enabled = ((Behaviour)c).enabled;
 				go.components.Add(copy);
 				map[c] = copy;
 			}
@@ -277,9 +278,6 @@ namespace UnityEngine
 		public static float time { get { return (float)t; } }
 		public static float deltaTime { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float timeScale = 1f;
-		public static float realtimeSinceStartup { get { return (float)(DateTime.UtcNow - start).TotalSeconds; } }
-		static DateTime start = DateTime.UtcNow;
 	}
 
 	public class YieldInstruction { }
@@ -292,7 +290,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get; internal set; }
-		public bool allowSceneActivation = true;
 	}
 	public class ResourceRequest : AsyncOperation
 	{
@@ -355,12 +352,10 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		internal static bool mouseUp, mouseDown;
+		internal static bool mouseUp;
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool tapOverUI { get; internal set; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
-		public static bool GetMouseButton(int button) { return false; }
 		public static int touchCount { get { return 0; } }
 	}
 
@@ -414,8 +409,6 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		static Scene active;
-		public static Scene GetActiveScene() { return active; }
 		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
 			Engine.pendingScene = sceneName;
@@ -424,8 +417,7 @@ namespace UnityEngine.SceneManagement
 		}
 		internal static void Loaded(string name)
 		{
-			active = new Scene { name = name };
-			if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single);
+			if (sceneLoaded != null) sceneLoaded(new Scene { name = name }, LoadSceneMode.Single);
 		}
 	}
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
 		public override string ToString() { return name; }
 
 		public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) Engine.ScheduleDestroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object obj)
 		{
 			GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
@@ -58,7 +57,6 @@ namespace UnityEngine
 						if (c is T && !c.destroyed) list.Add(c as T);
 			return list.ToArray();
 		}
-		internal Object CloneRaw() { return (Object)MemberwiseClone(); }
 	}
 
 	public sealed class GameObject : Object
@@ -136,11 +134,6 @@ namespace UnityEngine
 			var list = new List<GameObject>();
 			foreach (var go in Engine.Live()) if (go.tag == tag && go.activeInHierarchy) list.Add(go);
 			return list.ToArray();
-		}
-		public static GameObject Find(string name)
-		{
-			foreach (var go in Engine.Live()) if (go.name == name && go.activeInHierarchy) return go;
-			return null;
 		}
 	}
 

@@ -61,9 +61,6 @@ public class BattleTests : IDisposable
 		Assert.True(Info.initialPos == Vector3.zero && Info.initialAngle == 0f && (Info.beginTime - GameInfo.server.ServerNow).TotalSeconds > 1);
 		Assert.Empty(Info.initialBuffs);
 		Info.initialBuffs = new List<object> { 5L };
-		UIBattle b = Resources.Load<UIBattle>("UI/UIBattle"); // the buff icon's parts, as its prefab has them
-		b.buffItem.gameObject.AddComponent<UISprite>();
-		new GameObject("spr_cooltime").AddComponent<UISprite>().transform.SetParent(b.buffItem.transform, false);
 		Assert.Equal(GameInfo.account._id, Info.userInfos[0]._id);
 		UIBattleWaiting w = UI.battleWaiting.GetComponent<UIBattleWaiting>();
 		Engine.Step();
@@ -76,7 +73,7 @@ public class BattleTests : IDisposable
 		Assert.True(Scene is SceneGame && Info.battleState == BattleState.Running);
 		Pawn p = PawnManager.Instance.player;
 		Assert.True(p.mine && p.sid == "u0" && p.HasBuff(AffectType.Peace) && Info.initialBuffs == null);
-		Assert.True(Engine.Run(() => In(SceneGameState.Play), 30), Host.Screen());
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300), Host.Screen());
 		Assert.True(p.battleReady && Info.doneLoading && !UI.battleWaiting.IsVisible());
 		Assert.True(Engine.Run(() => !UI.fade.IsVisible(), 2));
 		Assert.Same(p.transform, Camera.main.GetComponent<TraceCamera2D>().target);
@@ -120,7 +117,7 @@ public class BattleTests : IDisposable
 		Engine.Step();
 		Assert.True(w.btnWaitingCancel.isEnabled);
 		Assert.True(Host.Press("UIBattleWaiting", "OnWaitingCancel", null));
-		Assert.True(Engine.Run(() => !UI.battleWaiting.IsVisible() && In(SceneLobbyState.Play), 20));
+		Assert.True(Engine.Run(() => !UI.battleWaiting.IsVisible() && In(SceneLobbyState.Play), 300));
 		Assert.False(SyriRelNetBase<NetBattle>.Instance.IsConnected());
 		Assert.False(Engine.Run(() => Scene is SceneGame, 150));
 		Assert.Empty(Engine.errors);

@@ -12,38 +12,15 @@ public class BookTests
 	{
 		Engine.Clear();
 		Application.persistentDataPath = Path.GetTempPath() + "book" + System.Guid.NewGuid();
+		Host.BuildPrefabs();
 		for (IEnumerator e = Tm.LoadAll(); e.MoveNext();) { }
 		Tm.SetPreTier(preTier);
 		GameInfo.account = new AccountInfo { tp = tp, level = 2 };
 		GameInfo.account.charInv.slots[3] = new CharSlot { index = 3, level = 4 };
 	}
 
-	static GameObject Child(GameObject p, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(p.transform, false);
-		return go;
-	}
-
-	// As the prefab lays it out.
 	static UICharBook Open()
 	{
-		var book = Resources.Load<UICharBook>("UI/UICharBook");
-		for (int i = 1; i <= Tm.tblReaderTier.maxTier + 1; i++)
-		{
-			var tier = Child(book.uiTable.gameObject, i.ToString());
-			Child(tier, "table").AddComponent<UITable>().columns = 1;
-			Child(tier, "back").AddComponent<UISprite>();
-			var icon = Child(tier, "icon");
-			icon.AddComponent<UISprite>();
-			Child(icon, "point").AddComponent<UILabel>();
-		}
-		var slot = Resources.Load<UICharBookSlot>("UI/CharBookSlot");
-		slot.gameObject.AddComponent<UIWidget>().height = 140;
-		var btnInfo = Child(slot.gameObject, "btnInfo");
-		slot.lblInfo.transform.SetParent(btnInfo.transform, false);
-		btnInfo.SetActive(false);
-		book.goSlot = slot.gameObject;
 		UI.inventory.Show();
 		UI.lobby.GetComponent<UI_Lobby>().OnButton_CharBook();
 		return UI.charBook.GetComponent<UICharBook>();
@@ -120,14 +97,8 @@ public class BookTests
 	public void Buff_cover_empties_over_time_and_sonar_marks_point_at_pawns()
 	{
 		Begin(1, 0);
-		var ui = Resources.Load<UIBattle>("UI/UIBattle");
-		foreach (string n in "spr_ally spr_enemy spr_friend spr_infection spr_target".Split(' '))
-			Child(ui.goSonar, n);
-		Child(ui.buffItem.gameObject, "spr_cooltime").AddComponent<UISprite>();
-		ui.buffItem.gameObject.AddComponent<UISprite>();
-		ui.buffItem.gameObject.SetActive(false);
 		UI.battle.Show();
-		ui = UI.battle.GetComponent<UIBattle>();
+		var ui = UI.battle.GetComponent<UIBattle>();
 
 		Pawn player = Make(1), pawn = Make(4);
 		player.AddBuff(Tm.GetTblBuff(10), GameInfo.server.ServerNow.AddSeconds(2), "");

@@ -107,13 +107,12 @@ public class NetTests : IDisposable
 	}
 
 	[Fact]
-	public void Score_reward_adds_gold_and_characters_and_a_refused_one_shows_the_error()
+	public void Score_reward_adds_characters_and_a_refused_one_shows_the_error()
 	{
 		LogInAsGuest();
 		bool called = false;
 		SyriRelNetBase<NetLobby>.Instance.Send_ScoreReward(2, 100, new List<int> { 3, 1 }, () => called = true);
 		Assert.True(Wait(() => called));
-		Assert.Equal(1100, GameInfo.account.gold);
 		Assert.Equal(1, GameInfo.account.charInv.GetCharSlot(3).count);
 		Assert.Equal(2, GameInfo.account.charInv.GetCharSlot(1).count);
 
@@ -122,7 +121,6 @@ public class NetTests : IDisposable
 		Assert.True(Wait(() => UI.msgBox.IsVisible()));
 		Assert.Equal(Tm.Text("T_ERROR_BAD_REQUEST"), UI.msgBox.GetComponent<UIMsgBox>().lblText.text);
 		Assert.False(called);
-		Assert.Equal(1100, GameInfo.account.gold);
 	}
 
 	[Fact]

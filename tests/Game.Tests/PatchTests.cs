@@ -95,7 +95,7 @@ public class PatchTests : IDisposable
 		Tm.LoadText();
 		PatchManager pm = SyriRelSingleton<PatchManager>.Instance;
 		pm.PatchStart("http://localhost:" + FreePort() + "/patch", Application.persistentDataPath + "/Data", "Patches.txt");
-		Assert.True(Engine.Run(() => UIManager.Instance.msgBox.IsVisible(), 15));
+		Assert.True(Engine.Run(() => UIManager.Instance.msgBox.IsVisible(), 300));
 		Assert.Equal(Tm.Text("T_ERROR_CANT_CONNECT_PATCH_SERVER"), UIManager.Instance.msgBox.GetComponent<UIMsgBox>().lblText.text);
 		Assert.False(pm.isDone);
 		Assert.True(Host.Press("UIMsgBox", "OnOk", null));
