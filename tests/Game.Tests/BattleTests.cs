@@ -18,14 +18,7 @@ public class BattleTests : IDisposable
 	// a guest in the lobby of a server stand-in on a free port
 	public BattleTests()
 	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		server.Start(port, Path.Combine(AppContext.BaseDirectory, "www"));
-		Defines.port = port;
-		Defines.configPath = "http://localhost:" + port + "/config.json";
-		Defines.cdn = "http://localhost:" + port + "/patch";
+		CoreTests.StartServer(server, Path.Combine(AppContext.BaseDirectory, "www"));
 		CoreTests.Boot();
 		GameInfo.Reset();
 		LocalInfo.playAgree = true;

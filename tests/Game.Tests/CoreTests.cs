@@ -25,6 +25,26 @@ public class CoreTests
 		Host.Boot(Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 	}
 
+	public static int FreePort()
+	{
+		System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	// The server stand-in on a free port, with Defines pointing at it.
+	public static int StartServer(GameServer server, string root)
+	{
+		int port = FreePort();
+		server.Start(port, root);
+		Defines.port = port;
+		Defines.configPath = "http://localhost:" + port + "/config.json";
+		Defines.cdn = "http://localhost:" + port + "/patch";
+		return port;
+	}
+
 	[Fact]
 	public void SceneManagerSwitchesScenesAndRunsStates()
 	{

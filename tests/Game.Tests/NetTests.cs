@@ -17,17 +17,10 @@ public class NetTests : IDisposable
 	// a fresh start against a server stand-in on a free port
 	public NetTests()
 	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
 		string root = Path.Combine(Path.GetTempPath(), "nettests-www");
 		Directory.CreateDirectory(Path.Combine(root, "patch", Util.GetPlatformName()));
 		File.Copy(Path.Combine(AppContext.BaseDirectory, "www", "config.json"), Path.Combine(root, "config.json"), true);
-		server.Start(port, root);
-		Defines.port = port;
-		Defines.configPath = "http://localhost:" + port + "/config.json";
-		Defines.cdn = "http://localhost:" + port + "/patch";
+		CoreTests.StartServer(server, root);
 		Host.Boot(Path.Combine(Path.GetTempPath(), "nettests"));
 		PlayerPrefs.DeleteAll();
 		LocalInfo.playAgree = true;

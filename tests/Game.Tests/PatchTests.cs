@@ -12,16 +12,6 @@ public class PatchTests : IDisposable
 	string host = Path.Combine(Path.GetTempPath(), "patchtests-" + Guid.NewGuid().ToString("N"));
 	string files;
 	string url;
-	int port = FreePort();
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
 
 	// a host folder (the served config and a few patch files) served on a free port
 	public PatchTests()
@@ -33,8 +23,8 @@ public class PatchTests : IDisposable
 		Write(Path.Combine(files, "ui.manifest"), "same");
 		Write(Path.Combine(files, "old", "map.manifest"), "same");
 		Write(Path.Combine(files, "sound"), "sound 1");
-		server.Start(port, host);
-		url = "http://localhost:" + port + "/patch/" + Util.GetPlatformName();
+		CoreTests.StartServer(server, host);
+		url = Defines.cdn + "/" + Util.GetPlatformName();
 	}
 
 	public void Dispose()
@@ -94,7 +84,7 @@ public class PatchTests : IDisposable
 		Engine.Clear();
 		Tm.LoadText();
 		PatchManager pm = SyriRelSingleton<PatchManager>.Instance;
-		pm.PatchStart("http://localhost:" + FreePort() + "/patch", Application.persistentDataPath + "/Data", "Patches.txt");
+		pm.PatchStart("http://localhost:" + CoreTests.FreePort() + "/patch", Application.persistentDataPath + "/Data", "Patches.txt");
 		Assert.True(Engine.Run(() => UIManager.Instance.msgBox.IsVisible(), 300));
 		Assert.Equal(Tm.Text("T_ERROR_CANT_CONNECT_PATCH_SERVER"), UIManager.Instance.msgBox.GetComponent<UIMsgBox>().lblText.text);
 		Assert.False(pm.isDone);
@@ -105,21 +95,10 @@ public class PatchTests : IDisposable
 	[Fact]
 	public void The_loader_patches_before_it_goes_on()
 	{
-		string cdn = Defines.cdn, config = Defines.configPath;
-		Defines.cdn = "http://localhost:" + port + "/patch";
-		Defines.configPath = "http://localhost:" + port + "/config.json";
-		try
-		{
-			CoreTests.Boot();
-			PlayerPrefs.DeleteAll();
-			LocalInfo.playAgree = true;
-			Assert.True(Engine.Run(() => SceneManager.Instance.current != null && SceneLoaderState.CreateAccount.Equals(SceneManager.Instance.current.currentState), 100), string.Join("\n", Engine.errors));
-			Assert.Equal(Tree(files), Tree(Application.persistentDataPath + "/Data"));
-		}
-		finally
-		{
-			Defines.cdn = cdn;
-			Defines.configPath = config;
-		}
+		CoreTests.Boot();
+		PlayerPrefs.DeleteAll();
+		LocalInfo.playAgree = true;
+		Assert.True(Engine.Run(() => SceneManager.Instance.current != null && SceneLoaderState.CreateAccount.Equals(SceneManager.Instance.current.currentState), 100), string.Join("\n", Engine.errors));
+		Assert.Equal(Tree(files), Tree(Application.persistentDataPath + "/Data"));
 	}
 }
