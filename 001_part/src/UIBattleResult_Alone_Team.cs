@@ -28,7 +28,7 @@ public class UIBattleResult_Alone_Team : UIBattleResultBase
 		Bonus();
 	}
 
-	void ShowRecord()
+	protected void ShowRecord()
 	{
 		Init();
 		gameObject.SetActive(true);
@@ -37,7 +37,7 @@ public class UIBattleResult_Alone_Team : UIBattleResultBase
 		lblGold.text = battleReward.gold.ToString("#,##0");
 	}
 
-	void Bonus()
+	protected void Bonus()
 	{
 		SendBonus(scoreIndex, () =>
 		{
