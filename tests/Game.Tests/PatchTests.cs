@@ -68,7 +68,9 @@ public class PatchTests : IDisposable
 		Write(Path.Combine(files, "ui"), "ui 2");
 		Write(Path.Combine(files, "new dir", "a b"), "same");
 		File.Delete(Path.Combine(files, "old", "map.manifest"));
-		pm = Patch(url, local);
+		pm.Reset(); // as going back to the first scene does: the same manager patches again
+		pm.PatchStart(url, local, "Patches.txt");
+		Assert.True(Engine.Run(() => pm.isDone, 300));
 		Assert.Equal(3, pm.totalCount);
 		Assert.Equal(3, pm.completedCount);
 		Assert.Equal(Tree(files), Tree(local));

@@ -87,8 +87,10 @@ public class UITests
 
 		UIManager.ShowMsgDisconnected("gone", 3, () => calls++);
 		Assert.False(box.btnOk.activeSelf);
-		Assert.False(Engine.Run(() => calls == 3, 2.9f));
-		Assert.True(Engine.Run(() => calls == 3, 0.2f));
+		Engine.Run(() => false, 1f);
+		UIManager.ShowMsgDisconnected("gone", 3, () => calls += 10); // a second connection lost meanwhile
+		Assert.False(Engine.Run(() => calls == 13, 1.9f));
+		Assert.True(Engine.Run(() => calls == 13, 0.2f));
 		Assert.False(UI.msgBox.IsVisible());
 	}
 
