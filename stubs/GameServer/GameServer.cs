@@ -41,7 +41,7 @@ public partial class GameServer
 	readonly Dictionary<string, string> platformAccounts = new Dictionary<string, string>();
 	static readonly string tables = Path.Combine(AppContext.BaseDirectory, "Resources", "Table");
 	readonly List<TblChar> chars = JsonConvert.DeserializeObject<List<TblChar>>(File.ReadAllText(Path.Combine(tables, "Char.json")));
-	readonly List<TblBattleScore> scores = JsonConvert.DeserializeObject<List<TblBattleScore>>(File.ReadAllText(Path.Combine(tables, "BattleScore.json")));
+	readonly TblReaderBattleScore scores = new TblReaderBattleScore(JsonConvert.DeserializeObject<List<TblBattleScore>>(File.ReadAllText(Path.Combine(tables, "BattleScore.json"))));
 
 	// Test hook: while set, packets are read but not answered (the client's ping runs out).
 	public bool deaf;
@@ -186,7 +186,7 @@ public partial class GameServer
 			return new object[] { NetErrors.notLoggedIn };
 		int scoreIndex = Convert.ToInt32(body[0]), gold = Convert.ToInt32(body[1]);
 		List<int> rewards = ((JArray)body[2]).ToObject<List<int>>();
-		if (!scores.Exists(r => r.ScoreIndex == scoreIndex && r.Gold == gold) || !rewards.TrueForAll(i => chars.Exists(c => c.Index == i && !c.Npc)))
+		if (!scores.rows.Exists(r => r.ScoreIndex == scoreIndex && r.Gold == gold) || !rewards.TrueForAll(i => chars.Exists(c => c.Index == i && !c.Npc)))
 			return new object[] { NetErrors.badRequest };
 		s.account["gold"] = (int)s.account["gold"] + gold;
 		JObject slots = (JObject)s.account["charInv"]["slots"];

@@ -93,8 +93,8 @@ public partial class GameServer
 		}
 		foreach (KeyValuePair<Session, UserInfoRecord> u in b.users)
 		{
-			TblBattleScore row = scores.FindLast(r => r.BattleMode == b.mode && r.Score <= u.Value.score);
-			int gold = row == null ? 0 : row.Gold, tp = row == null ? 0 : row.ScoreIndex * 10;
+			int index = scores.GetIndex(b.mode, u.Value.score);
+			int gold = scores.GetGold(b.mode, index), tp = index * 10;
 			lock (accounts)
 			{
 				u.Key.account["gold"] = (int)u.Key.account["gold"] + gold;
