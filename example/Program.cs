@@ -23,7 +23,6 @@ public static class Host
 		MakeCamera(default(Scene), LoadSceneMode.Single);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= MakeCamera;
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += MakeCamera;
-		BuildPrefabs();
 		new GameObject("MainFrame").AddComponent<MainFrame>();
 	}
 
@@ -34,44 +33,6 @@ public static class Host
 		cam.tag = "MainCamera";
 		cam.AddComponent<Camera>();
 		cam.transform.position = new Vector3(0, 0, -10);
-	}
-
-	// What the screens' prefabs hold beyond their view fields (their art is missing here): the book's tier tables and
-	// slot, the survival result's row of stars, the battle screen's sonar mark and buff icon.
-	public static void BuildPrefabs()
-	{
-		UICharBook book = Resources.Load<UICharBook>("UI/UICharBook");
-		for (int i = 1; i <= Tm.LoadTable<TblTier>("Tier").Count + 1; i++)
-		{
-			GameObject tier = Child(book.uiTable.gameObject, i.ToString());
-			Child(tier, "table").AddComponent<UITable>().columns = 1;
-			Child(tier, "back").AddComponent<UISprite>();
-			GameObject icon = Child(tier, "icon");
-			icon.AddComponent<UISprite>();
-			Child(icon, "point").AddComponent<UILabel>();
-		}
-		UICharBookSlot slot = Resources.Load<UICharBookSlot>("UI/CharBookSlot");
-		slot.gameObject.AddComponent<UIWidget>().height = 140;
-		GameObject btnInfo = Child(slot.gameObject, "btnInfo");
-		slot.lblInfo.transform.SetParent(btnInfo.transform, false);
-		btnInfo.SetActive(false);
-		book.goSlot = slot.gameObject;
-		GameObject stars = Resources.Load<UIBattleResult_ver2>("UI/UIBattleResult_ver2").uiSurvival.objStar;
-		for (int i = 0; i < 3; i++)
-			Child(stars, "star").SetActive(false);
-		UIBattle battle = Resources.Load<UIBattle>("UI/UIBattle");
-		foreach (string n in "spr_ally spr_enemy spr_friend spr_infection spr_target".Split(' '))
-			Child(battle.goSonar, n);
-		battle.buffItem.gameObject.AddComponent<UISprite>();
-		Child(battle.buffItem.gameObject, "spr_cooltime").AddComponent<UISprite>();
-		battle.buffItem.gameObject.SetActive(false);
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 
 	public static string Screen()

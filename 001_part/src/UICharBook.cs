@@ -368,7 +368,7 @@ public class UICharBook : UIBase
 		CharInfo.Clear();
 		for(int i = 0; i < _allChar.Count; i++)
 		{
-			GameObject newCharSlot = Instantiate(goSlot) as GameObject;
+			GameObject newCharSlot = Instantiate(goSlot, transform) as GameObject;
 			UICharBookSlot cbSlot = newCharSlot.GetComponent<UICharBookSlot>();
 			cbSlot.Init(_allChar[i]);
 			CharInfo.Add(cbSlot);

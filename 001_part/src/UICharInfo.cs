@@ -12,4 +12,9 @@ public class UICharInfo : UIBase
 		lblLevel.text = slot == null ? "0" : slot.level.ToString();
 		TSingleton<UIManager>.Instance.charInfo.Show();
 	}
+
+	public void OnButton_Exit()
+	{
+		TSingleton<UIManager>.Instance.charInfo.Hide();
+	}
 }

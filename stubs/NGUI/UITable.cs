@@ -22,10 +22,10 @@ public class UITable : MonoBehaviour
 		int col = 0;
 		foreach (Transform t in GetChildList())
 		{
-			UIWidget w = t.GetComponent<UIWidget>();
+			Vector2 size = Size(t);
 			t.localPosition = new Vector3(x, y, t.localPosition.z);
-			x += (w != null ? w.width : 0) + padding.x;
-			rowHeight = Mathf.Max(rowHeight, (w != null ? w.height : 0) + padding.y);
+			x += size.x + padding.x;
+			rowHeight = Mathf.Max(rowHeight, size.y + padding.y);
 			if (columns > 0 && ++col >= columns)
 			{
 				col = 0;
@@ -34,6 +34,22 @@ public class UITable : MonoBehaviour
 				rowHeight = 0;
 			}
 		}
+	}
+
+	// A child's size: the bounds of the active widgets in its whole hierarchy, each centred on its position.
+	static Vector2 Size(Transform t)
+	{
+		UIWidget[] ws = t.GetComponentsInChildren<UIWidget>();
+		float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
+		foreach (UIWidget w in ws)
+		{
+			Vector3 p = t.InverseTransformPoint(w.transform.position);
+			x0 = System.Math.Min(x0, p.x - w.width / 2f);
+			y0 = System.Math.Min(y0, p.y - w.height / 2f);
+			x1 = System.Math.Max(x1, p.x + w.width / 2f);
+			y1 = System.Math.Max(y1, p.y + w.height / 2f);
+		}
+		return ws.Length == 0 ? Vector2.zero : new Vector2(x1 - x0, y1 - y0);
 	}
 }
 

@@ -50,6 +50,7 @@ namespace UnityEngine
 			else if (typeof(Component).IsAssignableFrom(type))
 			{
 				var go = new GameObject(name, true);
+				if (file != null) Build(go, file);
 				Component c = type == typeof(Transform) ? go.transform : go.AddRaw(type);
 				Fill(c, 0);
 				found = c;
@@ -68,7 +69,8 @@ namespace UnityEngine
 			return byteRate > 0 ? (d.Length - 44) / (float)byteRate : 0f;
 		}
 
-		// A prefab that is missing art: its public view fields get blank child objects, as the prefab would hold.
+		// A prefab that is missing art: its public view fields point at the child of their name that its view holds,
+		// else at blank child objects, as the prefab would hold.
 		static void Fill(Component c, int depth)
 		{
 			foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
@@ -76,13 +78,60 @@ namespace UnityEngine
 				Type t = f.FieldType;
 				bool isGo = t == typeof(GameObject);
 				if ((!isGo && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) || (f.GetValue(c) as Object) != null) continue;
-				var child = new GameObject(f.Name, true);
-				child.transform.SetParent(c.transform, false);
-				if (isGo) { f.SetValue(c, child); continue; }
-				Component v = t == typeof(Transform) ? child.transform : child.AddRaw(t);
-				f.SetValue(c, v);
-				if (depth < 1 && v is MonoBehaviour) Fill(v, depth + 1);
+				Transform child = Find(c.transform, f.Name);
+				if (child == null)
+				{
+					child = new GameObject(f.Name, true).transform;
+					child.SetParent(c.transform, false);
+				}
+				f.SetValue(c, isGo ? child.gameObject : t == typeof(Transform) ? child : child.GetComponent(t) ?? child.gameObject.AddRaw(t));
+				if (depth < 1) foreach (var m in child.gameObject.GetComponents<MonoBehaviour>()) Fill(m, depth + 1);
 			}
+		}
+
+		static Transform Find(Transform t, string name)
+		{
+			Transform found = t.Find(name);
+			foreach (var ch in t.children) found = found ?? Find(ch, name);
+			return found;
+		}
+
+		// The view that a prefab holds, from its layout file (Resources/UI/<prefab>.txt): one line an object,
+		// "path [Component ...] [hidden] [field=value ...]"; a value goes to the last component named before it.
+		static void Build(GameObject root, string file)
+		{
+			foreach (string line in File.ReadAllLines(file))
+			{
+				string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				if (w.Length == 0) continue;
+				Transform parent = root.transform;
+				string[] path = w[0].Split('/');
+				for (int i = 0; i < path.Length - 1; i++) parent = parent.Find(path[i]);
+				var go = new GameObject(path[path.Length - 1], true);
+				go.transform.SetParent(parent, false);
+				Component last = null;
+				for (int i = 1; i < w.Length; i++)
+				{
+					string[] kv = w[i].Split('=');
+					if (w[i] == "hidden") go.SetActive(false);
+					else if (kv.Length == 1) last = go.AddRaw(TypeOf(w[i]));
+					else
+					{
+						FieldInfo f = last.GetType().GetField(kv[0]);
+						f.SetValue(last, Convert.ChangeType(kv[1], f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+					}
+				}
+			}
+		}
+
+		static Type TypeOf(string name)
+		{
+			foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type t = a.GetType(name) ?? a.GetType("UnityEngine." + name);
+				if (t != null) return t;
+			}
+			return null;
 		}
 	}
 

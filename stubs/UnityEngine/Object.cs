@@ -28,11 +28,12 @@ namespace UnityEngine
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static Object Instantiate(Object original)
+		public static Object Instantiate(Object original) { return Instantiate(original, null); }
+		public static Object Instantiate(Object original, Transform parent)
 		{
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<Object, Object>();
-			GameObject copy = Engine.CloneTree(src, null, map);
+			GameObject copy = Engine.CloneTree(src, parent, map);
 			copy.name = src.name + "(Clone)";
 			Engine.Remap(map);
 			Engine.AwakeTree(copy);

@@ -12,7 +12,6 @@ public class BookTests
 	{
 		Engine.Clear();
 		Application.persistentDataPath = Path.GetTempPath() + "book" + System.Guid.NewGuid();
-		Host.BuildPrefabs();
 		for (IEnumerator e = Tm.LoadAll(); e.MoveNext();) { }
 		Tm.SetPreTier(preTier);
 		GameInfo.account = new AccountInfo { tp = tp, level = 2 };
@@ -45,6 +44,7 @@ public class BookTests
 		Assert.Equal("1234", "" + a.index + b.index + c.index + d.index);
 		Assert.True(Lit(a) && Lit(b) && Lit(c) && !Lit(d) && !UI.inventory.IsVisible());
 		Assert.Equal(420, t.GetChild(0).GetChild(1).GetComponent<UISprite>().height);
+		Assert.True(t.GetChild(1).localPosition.y == -420f && !Selected(b) && !a.lblOpenSlot.gameObject.activeSelf);
 		var icon = t.GetChild(2).GetChild(2).GetComponent<UISprite>();
 		Assert.Equal("icon_tier_3 300 True", icon.spriteName + " " + icon.GetComponentInChildren<UILabel>().text + " " + (icon.color.r < 0.5f));
 		t = book.islandTable.transform;
@@ -85,6 +85,18 @@ public class BookTests
 		Assert.True(Lit(c) && Lit(g));
 		Assert.True(Engine.Run(() => !Lit(g), 4f));
 		Assert.True(Lit(c) && !g.effectSlot.activeSelf && Tm.GetPreTier() == 1);
+	}
+
+	[Fact]
+	public void Book_loaded_in_the_lobby_keeps_its_slots_after_a_battle()
+	{
+		Begin(1, 100);
+		UI.charBook.LoadAsync();
+		UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("battle");
+		Engine.Step();
+		Transform t = Open().uiTable.transform;
+		Assert.True(Lit(Slot(t, 1, 1)) && Engine.Run(() => Lit(Slot(t, 2, 0)), 4f));
+		Assert.Empty(Engine.errors);
 	}
 
 	static Pawn Make(float x) =>
