@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not available here): assets, audio, prefs, web requests, camera and 2D picking, headless.
+// Stand-in for the Unity engine (not available here): assets, audio, prefs, web requests, camera, 2D colliders and picking, headless.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -205,25 +205,27 @@ namespace UnityEngine
 		public Vector2 offset;
 		public bool isTrigger;
 		protected Vector3 Center { get { return transform.TransformPoint(offset); } }
-		public abstract bool OverlapPoint(Vector2 point);
+		// The shape in world units: a box's half size rounded by a radius (a box has no radius, a circle no box).
+		protected virtual Vector2 Half { get { return Vector2.zero; } }
+		protected virtual float Radius { get { return 0f; } }
+		public bool OverlapPoint(Vector2 p) { return Gap(p, Half, Radius) <= 0f; }
+		internal bool Overlaps(Collider2D o) { return Gap(o.Center, Half + o.Half, Radius + o.Radius) < 0f; }
+		float Gap(Vector2 p, Vector2 h, float r)
+		{
+			Vector3 c = Center;
+			float x = Math.Max(Math.Abs(p.x - c.x) - h.x, 0f), y = Math.Max(Math.Abs(p.y - c.y) - h.y, 0f);
+			return (float)Math.Sqrt(x * x + y * y) - r;
+		}
 	}
 	public class BoxCollider2D : Collider2D
 	{
 		public Vector2 size = Vector2.one;
-		public override bool OverlapPoint(Vector2 p)
-		{
-			Vector3 c = Center, s = transform.lossyScale;
-			return Math.Abs(p.x - c.x) <= size.x * Math.Abs(s.x) / 2f && Math.Abs(p.y - c.y) <= size.y * Math.Abs(s.y) / 2f;
-		}
+		protected override Vector2 Half { get { Vector3 s = transform.lossyScale; return new Vector2(size.x * Math.Abs(s.x), size.y * Math.Abs(s.y)) * 0.5f; } }
 	}
 	public class CircleCollider2D : Collider2D
 	{
 		public float radius = 0.5f;
-		public override bool OverlapPoint(Vector2 p)
-		{
-			Vector3 s = transform.lossyScale;
-			return ((Vector2)Center - p).magnitude <= radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
-		}
+		protected override float Radius { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)); } }
 	}
 
 	public struct RaycastHit2D

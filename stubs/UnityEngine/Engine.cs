@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not available here): the headless player loop that a host drives frame by frame.
+// Stand-in for the Unity engine (not available here): the headless player loop that a host drives frame by frame, with 2D trigger messages.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ namespace UnityEngine
 		static List<KeyValuePair<Object, double>> destroys = new List<KeyValuePair<Object, double>>();
 		static List<Action> posted = new List<Action>();
 		static Dictionary<string, MethodInfo[]> methods = new Dictionary<string, MethodInfo[]>();
+		static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 		static bool tapPending, tapOverUI;
 		static Vector3 tapPos;
 		internal static string pendingScene;
@@ -49,6 +50,7 @@ namespace UnityEngine
 						if (c is MonoBehaviour) behaviours.Add((MonoBehaviour)c);
 			foreach (var b in behaviours)
 				if (!b.started && Runs(b)) { b.started = true; Call(b, "Start", null, false); }
+			Triggers();
 			foreach (var b in behaviours)
 				if (b.started && Runs(b)) Call(b, "Update", null, false);
 
@@ -62,6 +64,30 @@ namespace UnityEngine
 			all.RemoveAll(g => g.destroyed);
 			Input.mouseUp = false;
 			Input.tapOverUI = false;
+		}
+
+		// 2D physics' trigger messages, after Start as Unity's physics step: a trigger and a solid collider (none of the
+		// project's objects has a Rigidbody2D; its moving pawns touch with solid circles) begin or stop overlapping.
+		static void Triggers()
+		{
+			var cs = new List<Collider2D>();
+			foreach (var go in Live())
+				if (go.activeInHierarchy) cs.AddRange(Array.FindAll(go.GetComponents<Collider2D>(), c => c.enabled));
+			var now = new HashSet<(Collider2D, Collider2D)>();
+			for (int i = 0; i < cs.Count; i++)
+				for (int j = i + 1; j < cs.Count; j++)
+					if (cs[i].isTrigger != cs[j].isTrigger && cs[i].Overlaps(cs[j])) now.Add((cs[i], cs[j]));
+			var was = touching;
+			touching = now;
+			foreach (var p in now) if (!was.Contains(p)) Contact(p, "OnTriggerEnter2D");
+			foreach (var p in was) if (!now.Contains(p)) Contact(p, "OnTriggerExit2D");
+		}
+
+		// Each side's behaviours hear of the other collider; an object destroyed or inactive hears nothing.
+		static void Contact((Collider2D a, Collider2D b) p, string message)
+		{
+			if (p.a.go.activeInHierarchy && !p.a.go.destroyed) p.a.go.SendMessage(message, p.b);
+			if (p.b.go.activeInHierarchy && !p.b.go.destroyed) p.b.go.SendMessage(message, p.a);
 		}
 
 		static bool Runs(MonoBehaviour b) { return !b.destroyed && b.enabled && b.awoken && b.go.activeInHierarchy; }
@@ -84,6 +110,7 @@ namespace UnityEngine
 			all.Clear();
 			coroutines.Clear();
 			destroys.Clear();
+			touching.Clear();
 			lock (posted) posted.Clear();
 			errors.Clear();
 			pendingScene = null;

@@ -103,6 +103,27 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void A_tap_moves_the_player_into_a_speed_zone_and_out_again()
+	{
+		Join(BattleMode.Solo);
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300));
+		Pawn p = PawnManager.Instance.player;
+		GameObject z = new GameObject("zone");
+		z.transform.position = p.position + new Vector3(2, 0);
+		z.AddComponent<BoxCollider2D>().isTrigger = true;
+		z.AddComponent<MapTrigger>().speedRate = 0.4f;
+		Func<float, float> tap = x =>
+		{
+			Engine.Tap(Camera.main.WorldToScreenPoint(p.position + new Vector3(x, 0)));
+			Engine.Run(() => false, 1f);
+			return p.runSpeed;
+		};
+		Assert.Equal(4.2f, tap(2), 3);
+		Assert.Equal(3f, tap(-2));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void Cancel_while_waiting_goes_back_to_the_lobby_and_the_battle_does_not_start()
 	{
 		Join(BattleMode.Team);
