@@ -58,9 +58,10 @@ public class Pawn
 		RefreshStat();
 	}
 
+	// A zone's rate scales the speed; 0 is no zone.
 	public void RefreshStat()
 	{
-		runSpeed = tblChar.Speed * (1f + parameterBox.runSpeedRate);
+		runSpeed = tblChar.Speed * (parameterBox.runSpeedRate != 0f ? parameterBox.runSpeedRate : 1f);
 	}
 
 	// Turns the pawn's up toward the point and moves there over frames; an unforced move leaves a forced one alone.
