@@ -10,4 +10,11 @@ public class CharInv
 		slots.TryGetValue(charIndex, out slot);
 		return slot;
 	}
+
+	// slots the server sent, in place of the held ones
+	public void SetSlots(List<CharSlot> received)
+	{
+		foreach (CharSlot slot in received)
+			slots[slot.index] = slot;
+	}
 }

@@ -12,6 +12,8 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		PushProtocol(NetProtocol.BattleEnter, Recv_BattleEnter);
 		PushProtocol(NetProtocol.BattleReady, Recv_BattleReady);
 		PushProtocol(NetProtocol.BattleStart, Recv_BattleStart);
+		PushProtocol(NetProtocol.BattleUserEnter, Recv_BattleUserEnter);
+		PushProtocol(NetProtocol.Move, Recv_Move);
 		PushProtocol(NetProtocol.BattleExit, Recv_BattleExit);
 		PushProtocol(NetProtocol.BattleResult, Recv_BattleResult);
 	}
@@ -49,7 +51,7 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		EndPacket(NetProtocol.BattleEnter, true);
 	}
 
-	// [result, mode, state, begin time, sid, position, angle, initial buffs, team, user infos]; an earlier result is cleared
+	// [result, mode, state, begin time, sid, position, angle, initial buffs, team, user infos, dead]; an earlier result is cleared
 	void Recv_BattleEnter(string bodyString)
 	{
 		EndBlock();
@@ -65,7 +67,22 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		info.initialBuffs = ((JArray)body[7]).ToObject<List<object>>();
 		info.team = ToInt32(body[8]);
 		info.userInfos = ((JArray)body[9]).ToObject<List<UserInfoRecord>>();
+		info.userInfos.ForEach(AddOther);
+		info.dead = ToBoolean(body[10]);
 		GameInfo.battleResultInfo = new BattleResultInfo();
+	}
+
+	// [record of a user who enters later]
+	void Recv_BattleUserEnter(string bodyString)
+	{
+		AddOther(((JObject)DeserializeObjectToList(bodyString)[0]).ToObject<UserInfoRecord>());
+	}
+
+	// another user's pawn, made by the battle scene (ProcessEnterPawn)
+	void AddOther(UserInfoRecord r)
+	{
+		if (r.sid != GameInfo.battleInfo.sid)
+			GameInfo.battleInfo.makePawnInfos.Add(new MakePawnInfo { pawnInfo = new PawnInfo { pawnType = r.pawnType, charIndex = r.charIndex }, sid = r.sid, nick = r.nick, pos = ToPos(r.pos), angle = r.angle, team = r.team });
 	}
 
 	public void Send_BattleReady()
@@ -97,6 +114,15 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		EndPacket(NetProtocol.Move, false);
 	}
 
+	// [sid, position, target]: another user's pawn moves to the target
+	void Recv_Move(string bodyString)
+	{
+		List<object> body = DeserializeObjectToList(bodyString);
+		Pawn pawn = TSingleton<PawnManager>.Instance.pawns.Find(p => p.sid == ToString(body[0]) && !p.mine);
+		if (pawn != null)
+			pawn.MoveToTarget(ToPos(((JArray)body[2]).ToObject<List<object>>()), pawn.runSpeed);
+	}
+
 	public void Send_BattleExit()
 	{
 		if (!BeginPacket()) return;
@@ -111,12 +137,20 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		SyriRelSingleton<SceneManager>.Instance.GotoLobby(false);
 	}
 
-	// [result, user infos with their scores, battle reward]
+	// [result, user infos with their scores, battle reward, score reward (Survival) or null, its characters' slots];
+	// the server has credited the score reward
 	void Recv_BattleResult(string bodyString)
 	{
 		List<object> body = DeserializeObjectToList(bodyString);
 		GameInfo.battleInfo.userInfos = ((JArray)body[1]).ToObject<List<UserInfoRecord>>();
 		GameInfo.battleResultInfo = new BattleResultInfo { gotResult = true, battleReward = ((JObject)body[2]).ToObject<BattleReward>(), battleResult = new BattleResult(), stageClearReward = new StageClearReward() };
+		JObject scoreReward = body[3] as JObject;
+		if (scoreReward != null)
+		{
+			GameInfo.battleResultInfo.ScoreReward = scoreReward.ToObject<ScoreReward>();
+			GameInfo.account.gold += GameInfo.battleResultInfo.ScoreReward.gold;
+			GameInfo.account.charInv.SetSlots(((JArray)body[4]).ToObject<List<CharSlot>>());
+		}
 		if (GameInfo.battleInfo.battleMode == (int)BattleMode.First)
 			LocalInfo.tutorials = false;
 		Leave();

@@ -84,8 +84,7 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 		List<object> body = DeserializeObjectToList(bodyString);
 		if (!IsResultSuccess(ToInt32(body[0]), "T_ERROR_UNKNOWN")) return;
 
-		foreach (CharSlot slot in ((JArray)body[2]).ToObject<List<CharSlot>>())
-			GameInfo.account.charInv.slots[slot.index] = slot;
+		GameInfo.account.charInv.SetSlots(((JArray)body[2]).ToObject<List<CharSlot>>());
 		scoreRewardCallback();
 	}
 

@@ -18,4 +18,5 @@ public enum NetProtocol
 	Move = 303,
 	BattleExit = 304,
 	BattleResult = 305,
+	BattleUserEnter = 306,
 }

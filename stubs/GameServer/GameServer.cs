@@ -188,8 +188,15 @@ public partial class GameServer
 		List<int> rewards = ((JArray)body[2]).ToObject<List<int>>();
 		if (!scores.rows.Exists(r => r.ScoreIndex == scoreIndex && r.Gold == gold) || !rewards.TrueForAll(i => chars.Exists(c => c.Index == i && !c.Npc)))
 			return new object[] { NetErrors.badRequest };
-		s.account["gold"] = (int)s.account["gold"] + gold;
-		JObject slots = (JObject)s.account["charInv"]["slots"];
+		JArray changed = Credit(s.account, gold, rewards);
+		return new object[] { 1, s.account["gold"], changed };
+	}
+
+	// The gold and a count of each reward character (a new slot for one the account lacks); the changed slots.
+	static JArray Credit(JObject account, int gold, List<int> rewards)
+	{
+		account["gold"] = (int)account["gold"] + gold;
+		JObject slots = (JObject)account["charInv"]["slots"];
 		JArray changed = new JArray();
 		foreach (int i in rewards)
 		{
@@ -198,7 +205,7 @@ public partial class GameServer
 			slots[i.ToString()]["count"] = (int)slots[i.ToString()]["count"] + 1;
 			changed.Add(slots[i.ToString()].DeepClone());
 		}
-		return new object[] { 1, s.account["gold"], changed };
+		return changed;
 	}
 
 	// Bodies are JSON arrays, gzipped and encrypted as ProtocolInfo says for the protocol (the client's rule).

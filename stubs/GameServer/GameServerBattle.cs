@@ -1,6 +1,7 @@
 // The battle side of the server stand-in. The lobby's join names this same address as the battle server; a battle per
 // mode gathers whoever enters while it waits, starts after waitSeconds (BattleStart) and ends playSeconds later with a
-// result per user: the score is the distance its moves covered (hundredths), the reward the battle score table's row.
+// result per user: the score is the distance its moves covered (hundredths), the reward the battle score table's row
+// (and for Survival its score reward too). Who enters while it runs joins it dead; the living see each other enter and move.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,12 +15,14 @@ public partial class GameServer
 	{
 		public int mode;
 		public DateTime begin;
+		public bool running;
 		public Dictionary<Session, UserInfoRecord> users = new Dictionary<Session, UserInfoRecord>();
+		public HashSet<Session> dead = new HashSet<Session>();
 	}
 
 	public double waitSeconds = 3, playSeconds = 5;
 	readonly Dictionary<Session, Battle> battleOf = new Dictionary<Session, Battle>();
-	readonly Dictionary<int, Battle> waiting = new Dictionary<int, Battle>();
+	readonly Dictionary<int, Battle> battles = new Dictionary<int, Battle>();
 	readonly List<TblBattleMode> modes = JsonConvert.DeserializeObject<List<TblBattleMode>>(File.ReadAllText(Path.Combine(tables, "BattleMode.json")));
 
 	partial void OnBattle(Session s, NetProtocol protocol, List<object> body)
@@ -33,8 +36,11 @@ public partial class GameServer
 				case NetProtocol.BattleJoin: // [mode] -> [result, host, port]
 					_ = s.Send(protocol, s.account == null ? NetErrors.notLoggedIn : 1, s.host, s.port);
 					break;
-				case NetProtocol.BattleEnter: // [account id, nick, mode] -> [result, mode, state, begin, sid, pos, angle, buffs, team, users]
-					_ = s.Send(protocol, Enter(s, (string)body[0], Convert.ToInt32(body[2])));
+				case NetProtocol.BattleEnter: // [account id, nick, mode] -> [result, mode, state, begin, sid, pos, angle, buffs, team, users, dead]
+					object[] answer = Enter(s, (string)body[0], (string)body[1], Convert.ToInt32(body[2]));
+					_ = s.Send(protocol, answer);
+					if (answer.Length > 10 && (bool)answer[10])
+						_ = s.Send(NetProtocol.BattleStart, 1);
 					break;
 				case NetProtocol.BattleReady:
 					_ = s.Send(protocol, b == null ? NetErrors.badRequest : 1);
@@ -45,6 +51,9 @@ public partial class GameServer
 					JArray p = (JArray)body[1], t = (JArray)body[2];
 					b.users[s].score += (int)Math.Sqrt(Math.Pow((int)t[0] - (int)p[0], 2) + Math.Pow((int)t[1] - (int)p[1], 2));
 					b.users[s].weight++;
+					foreach (Session u in b.users.Keys)
+						if (u != s)
+							_ = u.Send(protocol, body.ToArray());
 					break;
 				case NetProtocol.BattleExit:
 					if (b != null)
@@ -56,7 +65,7 @@ public partial class GameServer
 		}
 	}
 
-	object[] Enter(Session s, string id, int mode)
+	object[] Enter(Session s, string id, string nick, int mode)
 	{
 		lock (accounts)
 			if (!accounts.TryGetValue(id, out s.account))
@@ -64,23 +73,36 @@ public partial class GameServer
 		if (mode == 100 || !modes.Exists(m => m.Index == mode))
 			return new object[] { NetErrors.badRequest };
 		Battle b;
-		if (!waiting.TryGetValue(mode, out b))
+		if (!battles.TryGetValue(mode, out b))
 		{
-			waiting[mode] = b = new Battle { mode = mode, begin = DateTime.UtcNow.AddSeconds(waitSeconds) };
+			battles[mode] = b = new Battle { mode = mode, begin = DateTime.UtcNow.AddSeconds(waitSeconds) };
 			_ = Run(b);
 		}
 		int n = b.users.Count;
-		b.users[s] = new UserInfoRecord { _id = id, pawnType = PawnType.User, team = n % 2 + 1 };
+		UserInfoRecord r = new UserInfoRecord { _id = id, pawnType = PawnType.User, team = n % 2 + 1, sid = "u" + n, nick = nick,
+			charIndex = (int)s.account["deckInv"]["decks"][0][0], pos = new List<object> { n * 200, 0 }, angle = n * 90 };
+		List<UserInfoRecord> living = new List<UserInfoRecord>();
+		foreach (KeyValuePair<Session, UserInfoRecord> u in b.users)
+			if (!b.dead.Contains(u.Key))
+			{
+				living.Add(u.Value);
+				if (!b.running)
+					_ = u.Key.Send(NetProtocol.BattleUserEnter, r);
+			}
+		living.Add(r);
+		if (b.running)
+			b.dead.Add(s);
+		b.users[s] = r;
 		battleOf[s] = b;
-		return new object[] { 1, mode, (int)BattleState.Waiting, new DateTimeOffset(b.begin).ToUnixTimeMilliseconds(), "u" + n,
-			new[] { n * 200, 0 }, n * 90, new int[0], n % 2 + 1, new List<UserInfoRecord>(b.users.Values) };
+		return new object[] { 1, mode, (int)(b.running ? BattleState.Running : BattleState.Waiting), new DateTimeOffset(b.begin).ToUnixTimeMilliseconds(),
+			r.sid, r.pos, r.angle, new int[0], r.team, living, b.running };
 	}
 
 	async Task Run(Battle b)
 	{
 		await Task.Delay(TimeSpan.FromSeconds(waitSeconds));
 		lock (battleOf)
-			waiting.Remove(b.mode);
+			b.running = true;
 		foreach (Session u in Users(b))
 			await u.Send(NetProtocol.BattleStart, 1);
 		await Task.Delay(TimeSpan.FromSeconds(playSeconds));
@@ -90,17 +112,27 @@ public partial class GameServer
 			records = new List<UserInfoRecord>(b.users.Values);
 			foreach (Session u in b.users.Keys)
 				battleOf.Remove(u);
+			battles.Remove(b.mode);
 		}
+		bool survival = modes.Find(m => m.Index == b.mode).BattleResultType == BattleResultType.Survival;
 		foreach (KeyValuePair<Session, UserInfoRecord> u in b.users)
 		{
 			int index = scores.GetIndex(b.mode, u.Value.score);
 			int gold = scores.GetGold(b.mode, index), tp = index * 10;
+			ScoreReward bonus = null;
+			JArray slots = new JArray();
 			lock (accounts)
 			{
 				u.Key.account["gold"] = (int)u.Key.account["gold"] + gold;
 				u.Key.account["tp"] = (int)u.Key.account["tp"] + tp;
+				if (survival && index > 0)
+				{
+					List<int> picks = new TblReaderChar(chars).GetGradeRandomCharIndex((int)u.Key.account["tier"], scores.GetTable(b.mode, index));
+					bonus = new ScoreReward { gold = gold, chars = picks.ConvertAll(i => new CharReward { i = i }) };
+					slots = Credit(u.Key.account, gold, picks);
+				}
 			}
-			await u.Key.Send(NetProtocol.BattleResult, 1, records, new { gold, tp, kc = 0, sw = u.Value.score });
+			await u.Key.Send(NetProtocol.BattleResult, 1, records, new { gold, tp, kc = 0, sw = u.Value.score }, bonus, slots);
 		}
 	}
 

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +45,23 @@ public class BattleTests : IDisposable
 		UI.lobbyBattle.GetComponent<UILobbyBattle>().GoGame(mode);
 		Assert.True(UI.battleWaiting.IsVisible());
 		Assert.True(Engine.Run(() => Info.sid != null, 100));
+	}
+
+	// another user, on a web socket of its own: a new guest that enters the mode's battle as "Other"
+	static ClientWebSocket Other(BattleMode mode)
+	{
+		ClientWebSocket ws = new ClientWebSocket();
+		ws.ConnectAsync(new Uri("ws://localhost:" + Defines.port + "/"), CancellationToken.None).Wait();
+		Send(ws, NetProtocol.Login, "", 1, "");
+		byte[] buf = new byte[8192];
+		int n = ws.ReceiveAsync(buf, CancellationToken.None).Result.Count;
+		Send(ws, NetProtocol.BattleEnter, ((JObject)GameServer.Decode(new AsyncNet.Packet(buf[..n]))[1])["_id"], "Other", mode);
+		return ws;
+	}
+
+	static void Send(ClientWebSocket ws, NetProtocol protocol, params object[] body)
+	{
+		ws.SendAsync(GameServer.Encode(protocol, JsonConvert.SerializeObject(body)), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
 	}
 
 	[Fact]
@@ -103,6 +124,27 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void A_survival_result_shows_the_score_rows_bonus_that_the_account_keeps_after_a_new_login()
+	{
+		int gold = GameInfo.account.gold;
+		Join(BattleMode.Survival);
+		Assert.True(Engine.Run(() => In(SceneGameState.Play) && !UI.fade.IsVisible(), 300));
+		Engine.Tap(Camera.main.WorldToScreenPoint(PawnManager.Instance.player.position + new Vector3(3, 4)));
+		Assert.True(Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
+		UIBattleResult_Survival ui = UI.battleResult_ver2.GetComponent<UIBattleResult_ver2>().uiSurvival;
+		Assert.True(Engine.Run(() => ui.btnConfirm.activeSelf, 100));
+		Assert.True(ui.lblBonusGold.text == "+ 60" && ui.obj_bonusChar.activeSelf && GameInfo.account.gold == gold + 60);
+		Assert.True(Engine.Run(() => In(SceneLobbyState.Play), 20));
+		Assert.Equal(gold + 120, GameInfo.account.gold);
+		SyriRelNetBase<NetLobby>.Instance.disconnectReserved = true;
+		SyriRelNetBase<NetLobby>.Instance.Close();
+		Host.Boot(Application.persistentDataPath);
+		Assert.True(Engine.Run(() => In(SceneLobbyState.Play), 100));
+		Assert.Equal(gold + 120, GameInfo.account.gold);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void Cancel_while_waiting_goes_back_to_the_lobby_and_the_battle_does_not_start()
 	{
 		Join(BattleMode.Team);
@@ -117,10 +159,29 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void A_dead_entry_waits_for_the_revival_screen_then_plays_without_a_player()
+	public void Other_users_entering_before_and_after_get_pawns_that_move_as_they_move()
 	{
+		ClientWebSocket first = Other(BattleMode.Team);
+		Join(BattleMode.Team);
+		Other(BattleMode.Team);
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300));
+		Pawn o = PawnManager.Instance.pawns.Find(p => p.sid == "u0");
+		Assert.True(!o.mine && o.nick == "Other" && o.team == 1 && o.pawnInfo.charIndex == 1 && o.position == Vector3.zero);
+		Assert.True(PawnManager.Instance.pawns.Exists(p => p.sid == "u2") && PawnManager.Instance.player.sid == "u1");
+		Send(first, NetProtocol.Move, "u0", new[] { 0, 0 }, new[] { 300, 400 });
+		Assert.True(Engine.Run(() => o.pawnMove.moving, 100));
+		Assert.True(o.pawnMove.target == new Vector3(3, 4) && o.pawnMove.speed == o.runSpeed);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void A_late_entry_is_dead_waits_for_the_revival_screen_then_plays_without_a_player()
+	{
+		server.playSeconds = 4;
+		Other(BattleMode.First);
+		Thread.Sleep(2500);
 		Join(BattleMode.First);
-		Info.dead = true;
+		Assert.True(Info.dead);
 		Info.reviveCount = 1;
 		UI.revival.isLoading = true;
 		Assert.True(Engine.Run(() => In(SceneGameState.Wait_Dead) && UI.revival.IsVisible(), 300));
