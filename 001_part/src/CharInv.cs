@@ -11,10 +11,14 @@ public class CharInv
 		return slot;
 	}
 
-	// slots the server sent, in place of the held ones
+	// slots the server sent, in place of the held ones; a character the account did not hold is marked new (a lobby pawn)
 	public void SetSlots(List<CharSlot> received)
 	{
 		foreach (CharSlot slot in received)
+		{
+			if (!slots.ContainsKey(slot.index))
+				LocalInfo.SetNewChar(slot.index, true);
 			slots[slot.index] = slot;
+		}
 	}
 }

@@ -50,7 +50,7 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 		EndPacket(NetProtocol.Login, true);
 	}
 
-	// [result, account, server time, created]
+	// [result, account, server time, created, game notice or null]
 	void Recv_Login(string bodyString)
 	{
 		EndBlock();
@@ -60,6 +60,8 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 		GameInfo.account = ((JObject)body[1]).ToObject<AccountInfo>();
 		GameInfo.server.SetServerTime(ToDateTime(body[2]));
 		LocalInfo.accountId = GameInfo.account._id;
+		JObject notice = body[4] as JObject;
+		GameInfo.gameNoticeInfo = notice != null ? notice.ToObject<GameNoticeInfo>() : null;
 
 		SceneLoader loader = SyriRelSingleton<SceneManager>.Instance.GetScene<SceneLoader>();
 		loader.accountLoginResult = new AccountLoginResult { accountId = GameInfo.account._id, created = ToBoolean(body[3]), loginType = LocalInfo.loginType };

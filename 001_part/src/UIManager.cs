@@ -11,7 +11,7 @@ public class UIManager : TSingleton<UIManager>
 	public UIHandle agree = new UIHandle("UIAgree", typeof(UIAgree));
 	public UIHandle loader = new UIHandle("UILoader", typeof(UILoader), false);
 	public UIHandle nickName = new UIHandle("UINickName", typeof(UIBase));
-	public UIHandle gmNotice = new UIHandle("UIGameNotice", typeof(UIBase));
+	public UIHandle gmNotice = new UIHandle("UIGameNotice", typeof(UIGameNotice));
 	public UIHandle msgBox = new UIHandle("UIMsgBox", typeof(UIMsgBox), false);
 	public UIHandle fade = new UIHandle("UIFade", typeof(UIFade), false);
 	public UIHandle block = new UIHandle("UIBlock", typeof(UIBlock), false);

@@ -146,7 +146,7 @@ public partial class GameServer
 	// The battle side (join, enter, ready, move, exit, result): GameServerBattle.cs.
 	partial void OnBattle(Session s, NetProtocol protocol, List<object> body);
 
-	// [stored account id or "", login type, platform id or ""] -> [result, account, server time (ms), created]
+	// [stored account id or "", login type, platform id or ""] -> [result, account, server time (ms), created, notice or null]
 	object[] Login(Session s, List<object> body)
 	{
 		string id = (string)body[0], platform = (string)body[2];
@@ -162,7 +162,9 @@ public partial class GameServer
 			accounts[id] = s.account = NewAccount(id);
 		if (platform != "")
 			platformAccounts[platform] = id;
-		return new object[] { 1, s.account.DeepClone(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), created };
+		string notice = Path.Combine(root, "notice.json");
+		return new object[] { 1, s.account.DeepClone(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), created,
+			File.Exists(notice) ? JObject.Parse(File.ReadAllText(notice)) : null };
 	}
 
 	// A new account owns the first tier's player characters, all in its one deck.

@@ -25,6 +25,7 @@ public class BattleTests : IDisposable
 		CoreTests.StartServer(server, Path.Combine(AppContext.BaseDirectory, "www"));
 		CoreTests.Boot();
 		GameInfo.Reset();
+		GameInfo.isNotFirstLogin = false;
 		LocalInfo.playAgree = true;
 		LocalInfo.tutorials = false;
 		Assert.True(Engine.Run(() => In(SceneLoaderState.CreateAccount), 100));
@@ -68,6 +69,9 @@ public class BattleTests : IDisposable
 	public void A_battle_goes_from_the_lobby_through_waiting_and_play_to_the_result_and_back_with_the_reward_once()
 	{
 		int gold = GameInfo.account.gold, tp = GameInfo.account.tp;
+		UIGameNotice n = UI.gmNotice.GetComponent<UIGameNotice>();
+		Assert.True(UI.gmNotice.IsVisible() && n.lblTitle.text == "Notice" && n.lblText.text == "Welcome to the server stand-in.");
+		UI.gmNotice.Hide();
 		GameInfo.battleResultInfo.gotResult = true;
 		Join(BattleMode.Solo);
 		Assert.False(GameInfo.battleResultInfo.gotResult);
@@ -110,7 +114,7 @@ public class BattleTests : IDisposable
 		Assert.False(SyriRelNetBase<NetBattle>.Instance.IsConnected());
 
 		Assert.True(Engine.Run(() => In(SceneLobbyState.Play), 20));
-		Assert.True(GameInfo.account.gold == gold + 100 && GameInfo.account.tp == tp + 10);
+		Assert.True(GameInfo.account.gold == gold + 100 && GameInfo.account.tp == tp + 10 && !UI.gmNotice.IsVisible());
 		SceneBase lobby = Scene;
 		SceneManager.Instance.GotoLobby();
 		Assert.True(Engine.Run(() => Scene != lobby && In(SceneLobbyState.Play), 20));

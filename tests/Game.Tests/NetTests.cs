@@ -79,6 +79,7 @@ public class NetTests : IDisposable
 		Assert.True(Math.Abs((GameInfo.server.ServerNow - DateTime.Now).TotalSeconds) < 2);
 		Assert.False(SyriRelNetBase<NetFront>.Instance.IsConnected());
 		Assert.True(SyriRelNetBase<NetLobby>.Instance.IsConnected());
+		Assert.Null(GameInfo.gameNoticeInfo);
 
 		CloseReserved();
 		Host.Boot(Path.Combine(Path.GetTempPath(), "nettests"));
@@ -108,6 +109,9 @@ public class NetTests : IDisposable
 		Assert.True(Wait(() => called));
 		Assert.Equal(1, GameInfo.account.charInv.GetCharSlot(3).count);
 		Assert.Equal(2, GameInfo.account.charInv.GetCharSlot(1).count);
+		Assert.True(LocalInfo.IsNewChar(3) && !LocalInfo.IsNewChar(1));
+		SceneManager.Instance.GotoLobby();
+		Assert.True(Wait(() => PawnManager.Instance.pawns.Exists(p => p.pawnInfo.charIndex == 3)));
 
 		called = false;
 		SyriRelNetBase<NetLobby>.Instance.Send_ScoreReward(2, 5000, new List<int>(), () => called = true);
