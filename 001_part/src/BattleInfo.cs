@@ -18,7 +18,6 @@ public class BattleInfo
 	public List<object> initialBuffs;
 	public bool dead;
 	public bool doneLoading;
-	public int reviveCount;
 	public float CameraSmooth;
 
 	public TblBattleMode tblBattleMode
@@ -26,9 +25,10 @@ public class BattleInfo
 		get { return Tm.GetTblBattleMode(battleMode); }
 	}
 
+	// a dead entry is offered the revival screen
 	public bool CanRevive()
 	{
-		return reviveCount > 0;
+		return dead;
 	}
 
 	public void SetWeightStackDamege(string id, int damage)

@@ -10,4 +10,15 @@ public class CharInv
 		slots.TryGetValue(charIndex, out slot);
 		return slot;
 	}
+
+	// slots the server sent, in place of the held ones; a character the account did not hold is marked new (a lobby pawn)
+	public void SetSlots(List<CharSlot> received)
+	{
+		foreach (CharSlot slot in received)
+		{
+			if (!slots.ContainsKey(slot.index))
+				LocalInfo.SetNewChar(slot.index, true);
+			slots[slot.index] = slot;
+		}
+	}
 }

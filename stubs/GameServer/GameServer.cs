@@ -41,6 +41,7 @@ public partial class GameServer
 	readonly Dictionary<string, string> platformAccounts = new Dictionary<string, string>();
 	static readonly string tables = Path.Combine(AppContext.BaseDirectory, "Resources", "Table");
 	readonly List<TblChar> chars = JsonConvert.DeserializeObject<List<TblChar>>(File.ReadAllText(Path.Combine(tables, "Char.json")));
+	readonly TblReaderTier tiers = new TblReaderTier(JsonConvert.DeserializeObject<List<TblTier>>(File.ReadAllText(Path.Combine(tables, "Tier.json"))));
 	readonly TblReaderBattleScore scores = new TblReaderBattleScore(JsonConvert.DeserializeObject<List<TblBattleScore>>(File.ReadAllText(Path.Combine(tables, "BattleScore.json"))));
 
 	// Test hook: while set, packets are read but not answered (the client's ping runs out).
@@ -146,7 +147,7 @@ public partial class GameServer
 	// The battle side (join, enter, ready, move, exit, result): GameServerBattle.cs.
 	partial void OnBattle(Session s, NetProtocol protocol, List<object> body);
 
-	// [stored account id or "", login type, platform id or ""] -> [result, account, server time (ms), created]
+	// [stored account id or "", login type, platform id or ""] -> [result, account, server time (ms), created, notice or null]
 	object[] Login(Session s, List<object> body)
 	{
 		string id = (string)body[0], platform = (string)body[2];
@@ -162,7 +163,9 @@ public partial class GameServer
 			accounts[id] = s.account = NewAccount(id);
 		if (platform != "")
 			platformAccounts[platform] = id;
-		return new object[] { 1, s.account.DeepClone(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), created };
+		string notice = Path.Combine(root, "notice.json");
+		return new object[] { 1, s.account.DeepClone(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), created,
+			File.Exists(notice) ? JObject.Parse(File.ReadAllText(notice)) : null };
 	}
 
 	// A new account owns the first tier's player characters, all in its one deck.
@@ -188,8 +191,15 @@ public partial class GameServer
 		List<int> rewards = ((JArray)body[2]).ToObject<List<int>>();
 		if (!scores.rows.Exists(r => r.ScoreIndex == scoreIndex && r.Gold == gold) || !rewards.TrueForAll(i => chars.Exists(c => c.Index == i && !c.Npc)))
 			return new object[] { NetErrors.badRequest };
-		s.account["gold"] = (int)s.account["gold"] + gold;
-		JObject slots = (JObject)s.account["charInv"]["slots"];
+		JArray changed = Credit(s.account, gold, rewards);
+		return new object[] { 1, s.account["gold"], changed };
+	}
+
+	// The gold and a count of each reward character (a new slot for one the account lacks); the changed slots.
+	static JArray Credit(JObject account, int gold, List<int> rewards)
+	{
+		account["gold"] = (int)account["gold"] + gold;
+		JObject slots = (JObject)account["charInv"]["slots"];
 		JArray changed = new JArray();
 		foreach (int i in rewards)
 		{
@@ -198,7 +208,7 @@ public partial class GameServer
 			slots[i.ToString()]["count"] = (int)slots[i.ToString()]["count"] + 1;
 			changed.Add(slots[i.ToString()].DeepClone());
 		}
-		return new object[] { 1, s.account["gold"], changed };
+		return changed;
 	}
 
 	// Bodies are JSON arrays, gzipped and encrypted as ProtocolInfo says for the protocol (the client's rule).

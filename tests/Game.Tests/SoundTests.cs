@@ -142,6 +142,7 @@ public class SoundTests
 	public void EffectIsMadeUnderItsParent()
 	{
 		CoreTests.Boot();
+		for (var e = Tm.LoadAll(); e.MoveNext();) { }
 		EffectManager.LoadEffects(true);
 		EffectManager.PrepareEffect();
 		GameObject parent = new GameObject("body");
