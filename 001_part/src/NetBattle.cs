@@ -27,18 +27,12 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 
 	protected override void OnClosed(WebSocket ws, UInt16 code, string message)
 	{
-		if (this.ws != null && ws != this.ws)
-			return;
-		if (!disconnectReserved)
-			ShowCloseMsgAndGoToFirst();
+		OnConnectionLost(ws);
 	}
 
 	protected override void OnError(WebSocket ws, Exception ex)
 	{
-		if (this.ws != null && ws != this.ws)
-			return;
-		if (!disconnectReserved)
-			ShowCloseMsgAndGoToFirst();
+		OnConnectionLost(ws);
 	}
 
 	// [account id, nick, battle mode]

@@ -19,18 +19,12 @@ public class NetFront : SyriRelNetBase<NetFront>
 
 	protected override void OnClosed(WebSocket ws, UInt16 code, string message)
 	{
-		if (this.ws != null && ws != this.ws)
-			return;
-		if (!disconnectReserved)
-			ShowCloseMsgAndGoToFirst();
+		OnConnectionLost(ws);
 	}
 
 	protected override void OnError(WebSocket ws, Exception ex)
 	{
-		if (this.ws != null && ws != this.ws)
-			return;
-		if (!disconnectReserved)
-			ShowCloseMsgAndGoToFirst();
+		OnConnectionLost(ws);
 	}
 
 	public void Send_LobbyAddress()

@@ -25,18 +25,12 @@ public class NetLobby : SyriRelNetBase<NetLobby>
 
 	protected override void OnClosed(WebSocket ws, UInt16 code, string message)
 	{
-		if (this.ws != null && ws != this.ws)
-			return;
-		if (!disconnectReserved)
-			ShowCloseMsgAndGoToFirst();
+		OnConnectionLost(ws);
 	}
 
 	protected override void OnError(WebSocket ws, Exception ex)
 	{
-		if (this.ws != null && ws != this.ws)
-			return;
-		if (!disconnectReserved)
-			ShowCloseMsgAndGoToFirst();
+		OnConnectionLost(ws);
 	}
 
 	// [stored account id or "", login type, platform id or ""]

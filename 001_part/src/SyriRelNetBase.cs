@@ -323,6 +323,15 @@ public abstract class SyriRelNetBase<T> : MonoBehaviour where T : MonoBehaviour
         UIManager.ShowMsgDisconnected(Tm.Text("T_UI_DISCONNECTED"), 3, OnDoneShowCloseMsg);
     }
 
+    // the current socket closed or failed: unless that was reserved, back to the first scene; a replaced socket's is ignored
+    protected void OnConnectionLost(WebSocket ws)
+    {
+        if (this.ws != null && ws != this.ws)
+            return;
+        if (!disconnectReserved)
+            ShowCloseMsgAndGoToFirst();
+    }
+
     protected static void OnDoneShowCloseMsg()
     {
         Instance.StartCoroutine(OnGotoFirstScene());
