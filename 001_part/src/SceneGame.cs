@@ -28,6 +28,7 @@ public class SceneGame : SceneBase
 	public override void Destroy()
 	{
 		TSingleton<UIManager>.Instance.battleWaiting.Destroy();
+		TSingleton<UIManager>.Instance.battleResult_ver2.Destroy();
 		GameInfo.ClearBattleInfos();
 
 		// clear base

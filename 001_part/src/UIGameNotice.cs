@@ -1,4 +1,4 @@
-// The game notice screen: Show(GameNoticeInfo) shows its title and text.
+// The game notice screen: Show(GameNoticeInfo) shows its title and text; OnButton_Exit closes it.
 public class UIGameNotice : UIBase
 {
 	public UILabel lblTitle;
@@ -10,5 +10,10 @@ public class UIGameNotice : UIBase
 		GameNoticeInfo info = (GameNoticeInfo)custom;
 		lblTitle.text = info.title;
 		lblText.text = info.text;
+	}
+
+	public void OnButton_Exit()
+	{
+		TSingleton<UIManager>.Instance.gmNotice.Hide();
 	}
 }

@@ -120,10 +120,11 @@ public class BattleTests : IDisposable
 		Assert.True(Engine.Run(() => Scene != lobby && In(SceneLobbyState.Play), 20));
 		Assert.Equal(gold + 100, GameInfo.account.gold);
 
-		// a second battle: a new battle connection, and its result screen counts from 10 again
-		Join(BattleMode.Solo);
+		// a second battle: a new battle connection, and its result screen counts from 10 again and shows only its own panel
+		Join(BattleMode.Survival);
 		Assert.True(Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
-		Assert.Equal("10", UI.battleResult_ver2.GetComponent<UIBattleResult_ver2>().lblTimer.text);
+		UIBattleResult_ver2 v = UI.battleResult_ver2.GetComponent<UIBattleResult_ver2>();
+		Assert.True(v.lblTimer.text == "10" && v.uiSurvival.gameObject.activeSelf && !v.uiAlone_Team.gameObject.activeSelf);
 		Assert.Empty(Engine.errors);
 	}
 

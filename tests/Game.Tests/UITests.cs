@@ -124,6 +124,8 @@ public class UITests
 		UIManager.BlockScreen(false);
 		UIManager.HideWating();
 		Assert.False(UI.block.IsVisible() || UI.waiting.IsVisible());
+		UI.gmNotice.GetComponent<UIGameNotice>().OnButton_Exit();
+		Assert.False(UI.gmNotice.IsVisible());
 
 		UIManager.RefreshLobbyToggle(false);
 		Assert.True(UI.lobby.gameObject == null);
