@@ -99,6 +99,7 @@ public class PawnManager : TSingleton<PawnManager>
 		go.transform.rotation = rot;
 		p.fsm = go.AddComponent<PawnFsm>();
 		p.fsm.owner = p;
+		go.AddComponent<Rigidbody2D>();
 		GameObject touch = new GameObject("touch");
 		touch.layer = Defines.layerTouchCollider;
 		Util.AttachTo(go, touch);

@@ -266,6 +266,8 @@ namespace UnityEngine
 			return (float)Math.Sqrt(x * x + y * y) - r;
 		}
 	}
+	// A body that moves through 2D physics: only a pair in which one collider has one on its object or a parent raises trigger messages.
+	public class Rigidbody2D : Component { }
 	public class BoxCollider2D : Collider2D
 	{
 		public Vector2 size = Vector2.one;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not available here): the headless player loop that a host drives frame by frame, with 2D trigger messages.
+// Stand-in for the Unity engine (not available here): the headless player loop that a host drives frame by frame, with 2D trigger messages where a Rigidbody2D takes part.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -66,8 +66,8 @@ namespace UnityEngine
 			Input.tapOverUI = false;
 		}
 
-		// 2D physics' trigger messages, after Start as Unity's physics step: a trigger and a solid collider (none of the
-		// project's objects has a Rigidbody2D; its moving pawns touch with solid circles) begin or stop overlapping.
+		// 2D physics' trigger messages, after Start as Unity's physics step: a trigger and a solid collider begin or stop
+		// overlapping, where one of the two has a Rigidbody2D on its object or a parent (the pawns); still colliders never pair.
 		static void Triggers()
 		{
 			var cs = new List<Collider2D>();
@@ -76,11 +76,18 @@ namespace UnityEngine
 			var now = new HashSet<(Collider2D, Collider2D)>();
 			for (int i = 0; i < cs.Count; i++)
 				for (int j = i + 1; j < cs.Count; j++)
-					if (cs[i].isTrigger != cs[j].isTrigger && cs[i].Overlaps(cs[j])) now.Add((cs[i], cs[j]));
+					if (cs[i].isTrigger != cs[j].isTrigger && (Body(cs[i]) || Body(cs[j])) && cs[i].Overlaps(cs[j])) now.Add((cs[i], cs[j]));
 			var was = touching;
 			touching = now;
 			foreach (var p in now) if (!was.Contains(p)) Contact(p, "OnTriggerEnter2D");
 			foreach (var p in was) if (!now.Contains(p)) Contact(p, "OnTriggerExit2D");
+		}
+
+		static bool Body(Collider2D c)
+		{
+			for (Transform t = c.transform; t != null; t = t.parent)
+				if (t.gameObject.GetComponent<Rigidbody2D>() != null) return true;
+			return false;
 		}
 
 		// Each side's behaviours hear of the other collider; an object destroyed or inactive hears nothing.

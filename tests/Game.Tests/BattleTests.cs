@@ -134,9 +134,10 @@ public class BattleTests : IDisposable
 		Join(BattleMode.Solo);
 		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300));
 		Pawn p = PawnManager.Instance.player;
+		new GameObject("ground") { layer = Defines.layerGround }.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
 		GameObject z = new GameObject("zone");
 		z.transform.position = p.position + new Vector3(2, 0);
-		z.AddComponent<BoxCollider2D>().isTrigger = true;
+		z.AddComponent<CircleCollider2D>().isTrigger = true;
 		z.AddComponent<MapTrigger>().speedRate = 0.4f;
 		Func<float, float> tap = x =>
 		{

@@ -99,6 +99,7 @@ public class PawnTests
 	{
 		Pawn p = Make(1, true);
 		SoundManager.soundOn = true;
+		new GameObject("ground") { layer = Defines.layerGround }.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
 		GameObject g = new GameObject("hide") { tag = "HideTrigger" };
 		g.transform.position = new Vector3(3, 0);
 		g.AddComponent<BoxCollider2D>().isTrigger = true;
