@@ -13,6 +13,7 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 		PushProtocol(NetProtocol.BattleReady, Recv_BattleReady);
 		PushProtocol(NetProtocol.BattleStart, Recv_BattleStart);
 		PushProtocol(NetProtocol.BattleUserEnter, Recv_BattleUserEnter);
+		PushProtocol(NetProtocol.BattleUserExit, Recv_BattleUserExit);
 		PushProtocol(NetProtocol.Move, Recv_Move);
 		PushProtocol(NetProtocol.BattleExit, Recv_BattleExit);
 		PushProtocol(NetProtocol.BattleResult, Recv_BattleResult);
@@ -70,6 +71,17 @@ public class NetBattle : SyriRelNetBase<NetBattle>
 	void Recv_BattleUserEnter(string bodyString)
 	{
 		AddOther(((JObject)DeserializeObjectToList(bodyString)[0]).ToObject<UserInfoRecord>());
+	}
+
+	// [sid of a user who left the waiting battle]: its pawn is not made, or goes
+	void Recv_BattleUserExit(string bodyString)
+	{
+		string sid = ToString(DeserializeObjectToList(bodyString)[0]);
+		GameInfo.battleInfo.makePawnInfos.RemoveAll(m => m.sid == sid);
+		Pawn pawn = TSingleton<PawnManager>.Instance.pawns.Find(p => p.sid == sid && !p.mine);
+		if (pawn == null) return;
+		UnityEngine.Object.Destroy(pawn.fsm.gameObject);
+		TSingleton<PawnManager>.Instance.pawns.Remove(pawn);
 	}
 
 	// another user's pawn, made by the battle scene (ProcessEnterPawn)

@@ -19,4 +19,5 @@ public enum NetProtocol
 	BattleExit = 304,
 	BattleResult = 305,
 	BattleUserEnter = 306,
+	BattleUserExit = 307,
 }

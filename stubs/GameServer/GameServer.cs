@@ -121,6 +121,7 @@ public partial class GameServer
 		}
 		lock (sessions)
 			sessions.Remove(s);
+		Closed(s);
 		ctx.Response.Abort();
 	}
 

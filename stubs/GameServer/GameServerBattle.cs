@@ -1,7 +1,8 @@
 // The battle side of the server stand-in. The lobby's join names this same address as the battle server; a battle per
 // mode gathers whoever enters while it waits, starts after waitSeconds (BattleStart) and ends playSeconds later with a
 // result per user: the score is the distance its moves covered (hundredths), the reward the battle score table's row
-// (and for Survival its score reward too). Who enters while it runs joins it dead; the living see each other enter and move.
+// (and for Survival its score reward too). Who enters while it runs joins it dead; the living see each other enter, leave
+// while it waits, and move. A battle that all left before its start is dropped; each tutorial entry gets a battle of its own.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +17,7 @@ public partial class GameServer
 		public int mode;
 		public DateTime begin;
 		public bool running;
+		public int entries;
 		public Dictionary<Session, UserInfoRecord> users = new Dictionary<Session, UserInfoRecord>();
 		public HashSet<Session> dead = new HashSet<Session>();
 	}
@@ -56,9 +58,7 @@ public partial class GameServer
 							_ = u.Send(protocol, body.ToArray());
 					break;
 				case NetProtocol.BattleExit:
-					if (b != null)
-						b.users.Remove(s);
-					battleOf.Remove(s);
+					Leave(s, b);
 					_ = s.Send(protocol, b == null ? NetErrors.badRequest : 1);
 					break;
 			}
@@ -73,12 +73,12 @@ public partial class GameServer
 		if (mode == 100 || !modes.Exists(m => m.Index == mode))
 			return new object[] { NetErrors.badRequest };
 		Battle b;
-		if (!battles.TryGetValue(mode, out b))
+		if (modes.Find(m => m.Index == mode).BattleResultType == BattleResultType.Tutorial || !battles.TryGetValue(mode, out b))
 		{
 			battles[mode] = b = new Battle { mode = mode, begin = DateTime.UtcNow.AddSeconds(waitSeconds) };
 			_ = Run(b);
 		}
-		int n = b.users.Count;
+		int n = b.entries++;
 		UserInfoRecord r = new UserInfoRecord { _id = id, pawnType = PawnType.User, team = n % 2 + 1, sid = "u" + n, nick = nick,
 			charIndex = (int)s.account["deckInv"]["decks"][0][0], pos = new List<object> { n * 200, 0 }, angle = n * 90 };
 		List<UserInfoRecord> living = new List<UserInfoRecord>();
@@ -112,7 +112,7 @@ public partial class GameServer
 			records = new List<UserInfoRecord>(b.users.Values);
 			foreach (Session u in b.users.Keys)
 				battleOf.Remove(u);
-			battles.Remove(b.mode);
+			Drop(b);
 		}
 		bool survival = modes.Find(m => m.Index == b.mode).BattleResultType == BattleResultType.Survival;
 		foreach (KeyValuePair<Session, UserInfoRecord> u in b.users)
@@ -135,6 +135,39 @@ public partial class GameServer
 			}
 			await u.Key.Send(NetProtocol.BattleResult, 1, records, new { gold, tp, kc = 0, sw = u.Value.score }, bonus, slots);
 		}
+	}
+
+	// A user leaves its battle; while it waits the others hear of it, and it is dropped once all have left.
+	void Leave(Session s, Battle b)
+	{
+		UserInfoRecord r;
+		battleOf.Remove(s);
+		if (b == null || !b.users.TryGetValue(s, out r))
+			return;
+		b.users.Remove(s);
+		if (b.running)
+			return;
+		foreach (Session u in b.users.Keys)
+			_ = u.Send(NetProtocol.BattleUserExit, r.sid);
+		if (b.users.Count == 0)
+			Drop(b);
+	}
+
+	// A user whose connection closes while its battle waits leaves it.
+	void Closed(Session s)
+	{
+		Battle b;
+		lock (battleOf)
+			if (battleOf.TryGetValue(s, out b) && !b.running)
+				Leave(s, b);
+	}
+
+	// The mode's battle is removed only if it is still this battle.
+	void Drop(Battle b)
+	{
+		Battle now;
+		if (battles.TryGetValue(b.mode, out now) && now == b)
+			battles.Remove(b.mode);
 	}
 
 	List<Session> Users(Battle b)

@@ -174,6 +174,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void Cancel_while_waiting_goes_back_to_the_lobby_and_the_battle_does_not_start()
 	{
+		server.playSeconds = 30;
 		Join(BattleMode.Team);
 		UIBattleWaiting w = UI.battleWaiting.GetComponent<UIBattleWaiting>();
 		Engine.Step();
@@ -182,6 +183,8 @@ public class BattleTests : IDisposable
 		Assert.True(Engine.Run(() => !UI.battleWaiting.IsVisible() && In(SceneLobbyState.Play), 300));
 		Assert.False(SyriRelNetBase<NetBattle>.Instance.IsConnected());
 		Assert.False(Engine.Run(() => Scene is SceneGame, 150));
+		Join(BattleMode.Team);
+		Assert.True(Info.battleState == BattleState.Waiting && !Info.dead);
 		Assert.Empty(Engine.errors);
 	}
 
@@ -202,12 +205,25 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void A_user_who_cancels_while_waiting_is_not_made_and_a_new_entry_has_its_own_sid()
+	{
+		ClientWebSocket first = Other(BattleMode.Team);
+		Join(BattleMode.Team);
+		Send(first, NetProtocol.BattleExit);
+		Other(BattleMode.Team);
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300));
+		Assert.True(PawnManager.Instance.player.sid == "u1" && PawnManager.Instance.pawns.Exists(p => p.sid == "u2"));
+		Assert.False(PawnManager.Instance.pawns.Exists(p => p.sid == "u0"));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void A_late_entry_is_dead_waits_for_the_revival_screen_then_plays_without_a_player()
 	{
 		server.playSeconds = 4;
-		Other(BattleMode.First);
+		Other(BattleMode.Solo);
 		Thread.Sleep(2500);
-		Join(BattleMode.First);
+		Join(BattleMode.Solo);
 		Assert.True(Info.dead);
 		UI.revival.isLoading = true;
 		Assert.True(Engine.Run(() => In(SceneGameState.Wait_Dead) && UI.revival.IsVisible(), 300));
@@ -216,11 +232,20 @@ public class BattleTests : IDisposable
 		Assert.True(Camera.main.transform.position.x == 0f && Camera.main.transform.position.z == -10f);
 		UI.revival.isLoading = false;
 		Assert.True(Engine.Run(() => In(SceneGameState.Play), 3));
-		Assert.True(Info.doneLoading && UI.tutorials.IsVisible());
-		Assert.Equal(Tm.Text("T_TUTORIALS_TOUCH"), UI.tutorials.GetComponent<UITutorials>().lblText.text);
-		Engine.Tap(new Vector3(10, 10));
-		Engine.Step();
+		Assert.True(Info.doneLoading && Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void A_tutorial_is_its_own_battle_while_another_runs_and_its_result_ends_the_tutorial()
+	{
+		Other(BattleMode.First);
+		Thread.Sleep(2500);
 		LocalInfo.tutorials = true;
+		Join(BattleMode.First);
+		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300));
+		Assert.True(!Info.dead && PawnManager.Instance.player != null && UI.tutorials.IsVisible());
+		Assert.Equal(Tm.Text("T_TUTORIALS_TOUCH"), UI.tutorials.GetComponent<UITutorials>().lblText.text);
 		Assert.True(Engine.Run(() => UI.battleResult_ver2.IsVisible(), 300));
 		Assert.False(LocalInfo.tutorials);
 		Assert.Empty(Engine.errors);
