@@ -74,9 +74,10 @@ namespace UnityEngine
 			foreach (var go in Live())
 				if (go.activeInHierarchy) cs.AddRange(Array.FindAll(go.GetComponents<Collider2D>(), c => c.enabled));
 			var now = new HashSet<(Collider2D, Collider2D)>();
+			var body = cs.ConvertAll(Body);
 			for (int i = 0; i < cs.Count; i++)
 				for (int j = i + 1; j < cs.Count; j++)
-					if (cs[i].isTrigger != cs[j].isTrigger && (Body(cs[i]) || Body(cs[j])) && cs[i].Overlaps(cs[j])) now.Add((cs[i], cs[j]));
+					if (cs[i].isTrigger != cs[j].isTrigger && (body[i] || body[j]) && cs[i].Overlaps(cs[j])) now.Add((cs[i], cs[j]));
 			var was = touching;
 			touching = now;
 			foreach (var p in now) if (!was.Contains(p)) Contact(p, "OnTriggerEnter2D");
