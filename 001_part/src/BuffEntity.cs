@@ -51,9 +51,8 @@ public class BuffEntity
             {
                 show = true;
             }
-            // Any pawn already under Stealth always gets the effect shown, overriding the check
-            // above.
-            if(owner.HasBuff(AffectType.Stealth))
+            // The Stealth buff's own effect is always shown, overriding the check above.
+            if(tblBuff.AffectType == AffectType.Stealth)
             {
                 show = true;
             }
@@ -308,11 +307,11 @@ public class BuffEntity
     {
         yield return new WaitForSeconds(duration);
 
-        // A queued extension restarts the wait with the original duration (not addLifeTime) and
-        // resets the queue.
+        // A queued extension restarts the wait with the queued time (addLifeTime) and resets the
+        // queue.
         if (addLifeTime > 0f)
         {
-            coroutineBuff = owner.fsm.StartCoroutine(ProcWaiting(owner, duration));
+            coroutineBuff = owner.fsm.StartCoroutine(ProcWaiting(owner, addLifeTime));
             addLifeTime = 0f;
             yield break;
         }

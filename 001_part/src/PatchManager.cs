@@ -79,7 +79,7 @@ public class PatchManager : SyriRelSingleton<PatchManager>
     /// </summary>
     public float progressRate
     {
-        get { return (float)completedCount / (float)totalCount; }
+        get { return totalCount == 0 ? 1f : (float)completedCount / (float)totalCount; }
     }
     #endregion PUBLIC
 
@@ -155,6 +155,11 @@ public class PatchManager : SyriRelSingleton<PatchManager>
         // Download patch files
         yield return StartCoroutine(DownloadFile());
 
+        if (_isNetworkError)
+        {
+            yield break;
+        }
+
         MakeLocalPatchList();
         
         isDone = true;
@@ -182,9 +187,8 @@ public class PatchManager : SyriRelSingleton<PatchManager>
             _isNetworkError = false;
             
             // file copy to local cache path
-            FileStream cache = new FileStream(tempFullPathName, FileMode.Create, FileAccess.ReadWrite);
-            cache.Write(www.bytes, 0, www.bytes.Length);
-            cache.Close();
+            using (FileStream cache = new FileStream(tempFullPathName, FileMode.Create, FileAccess.ReadWrite))
+                cache.Write(www.bytes, 0, www.bytes.Length);
 
             MakePatchList(www.text, _hostPatchList, ref _serverVersion);
         }
@@ -231,18 +235,24 @@ yield break;
                     yield return null;
 
                 if (!string.IsNullOrEmpty(www.error))
-                    continue;
+                {
+                    UIManager.Verify(Tm.Text("T_ERROR_CANT_CONNECT_PATCH_SERVER", false),OnRetry,false);
+                    _isNetworkError = true;
+                    yield break;
+                }
 
                 Util.CreateDirectory(Path.GetDirectoryName(myUri.LocalPath));
                 try
                 {
                     // file copy 
-                    FileStream fs = new FileStream(myUri.LocalPath, FileMode.Create, FileAccess.ReadWrite);
-                    fs.Write(www.bytes, 0, www.bytes.Length);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(myUri.LocalPath, FileMode.Create, FileAccess.ReadWrite))
+                        fs.Write(www.bytes, 0, www.bytes.Length);
                 }
                 catch (IOException e)
                 {
+                    UIManager.Verify(Tm.Text("T_ERROR_UNKNOWN", false),OnRetry,false);
+                    _isNetworkError = true;
+                    yield break;
                 }
             }
 

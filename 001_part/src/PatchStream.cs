@@ -97,10 +97,11 @@ public class PatchStream
             return null;
         }
         byte[] ret = null;
-        // Disposing the reader also closes _fileStream.
-        using (BinaryReader binaryReader = new BinaryReader(_fileStream))
+        // The reader leaves _fileStream open, rewound for the hash or a later read, until Close.
+        using (BinaryReader binaryReader = new BinaryReader(_fileStream, System.Text.Encoding.UTF8, true))
         {
             ret = binaryReader.ReadBytes((int)_fileStream.Length);
+            _fileStream.Position = 0;
         }
         return ret;
     }

@@ -75,6 +75,11 @@ public class SceneLoader : SceneBase
 		// is compared with Application.version.
 		WWW www = new WWW(Defines.configPath);
 		yield return www;
+			if (!string.IsNullOrEmpty(www.error) || www.bytes.Length < 3)
+			{
+				UIManager.Verify(Tm.Text("T_ERROR_CANT_CONNECT_PATCH_SERVER", false), PatchManager.OnRetry, false);
+				yield break;
+			}
 
 			// 다운로드 했을때 3байт가 앞에 붙어있기 때문에 그것을 삭제하고 보여줘야 한다.
 			string jsonData = System.Text.Encoding.UTF8.GetString(www.bytes,3,www.bytes.Length-3);

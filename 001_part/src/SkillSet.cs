@@ -49,7 +49,7 @@ public class SkillSet
         PushSkill(charSlot);
 
         // Lobby slot 0 gets the character's skill with a cooldown ending now, i.e. ready at once.
-        SetSkillSlotInfo(0, charSlot.tblChar.SkillIndex, DateTime.Now);
+        SetSkillSlotInfo(0, charSlot.tblChar.SkillIndex, GameInfo.server.ServerNow);
 
 
     }
@@ -72,9 +72,8 @@ public class SkillSet
     {
         if (skillIndex < 0) return null;
 
-        // Returns null when no slot holds the skill; a slot with no skill set throws here on
-        // tblSkill.
-        return slots.Find(v => v.skillIndex == skillIndex);
+        // Returns null when no slot holds the skill; a slot with no skill set is passed over.
+        return slots.Find(v => v.tblSkill != null && v.skillIndex == skillIndex);
     }
 
     public void PushSkill(CharSlot charSlot)

@@ -56,5 +56,6 @@ public class UIBattleBuffItem : MonoBehaviour {
             yield return null;
         }
         coroutine = null;
+        this.duration = elapsedTime = 0f;
     }
 }

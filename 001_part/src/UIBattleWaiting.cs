@@ -51,7 +51,7 @@ public class UIBattleWaiting : UIBase
 				// Whole seconds are shown, rounded down: 4.7 seconds left displays as 4.
 				this.lblWaiting.text = string.Format(Tm.Text("T_UI_BATTLE_WAITING_WAIT_LEFT"), Mathf.FloorToInt((float)t.TotalSeconds));
 			}
-			else if (t.TotalSeconds == 0)
+			else if (t.TotalSeconds <= 0)
 			{
 				this.lblWaiting.text = Tm.Text("T_UI_BATTLE_WAITING_WAIT");
 			}

@@ -77,6 +77,9 @@ public class PatchTests : IDisposable
 		Assert.False(Directory.Exists(Path.Combine(local, "old")));
 		Assert.Equal(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(Path.Combine(local, "sound")));
 		Assert.StartsWith("Version\t", File.ReadAllText(Path.Combine(local, "Patches.txt")));
+		pm.Reset();
+		pm.PatchStart(url, local, "Patches.txt");
+		Assert.True(Engine.Run(() => pm.isDone, 300) && pm.totalCount == 0 && pm.progressRate == 1f);
 	}
 
 	[Fact]
@@ -92,6 +95,31 @@ public class PatchTests : IDisposable
 		Assert.False(pm.isDone);
 		Assert.True(Host.Press("UIMsgBox", "OnOk", null));
 		Assert.True(Application.isQuitting);
+	}
+
+	[Fact]
+	public void A_failed_file_download_shows_the_error_and_the_patch_is_not_done()
+	{
+		CoreTests.Boot();
+		Engine.Clear();
+		Tm.LoadText();
+		PatchManager pm = SyriRelSingleton<PatchManager>.Instance;
+		pm.PatchStart(url, Application.persistentDataPath + "/Data", "Patches.txt");
+		Assert.True(Engine.Run(() => pm.totalCount > 0, 300));
+		File.Delete(Path.Combine(files, "ui.manifest"));
+		Assert.True(Engine.Run(() => UIManager.Instance.msgBox.IsVisible(), 300));
+		Assert.Equal(Tm.Text("T_ERROR_CANT_CONNECT_PATCH_SERVER"), UIManager.Instance.msgBox.GetComponent<UIMsgBox>().lblText.text);
+		Assert.False(pm.isDone || pm.progressRate == 1f);
+	}
+
+	[Fact]
+	public void The_loader_shows_the_error_when_the_config_cannot_be_had()
+	{
+		Defines.configPath = "http://localhost:" + CoreTests.FreePort() + "/config.json";
+		CoreTests.Boot();
+		LocalInfo.playAgree = true;
+		Assert.True(Engine.Run(() => UIManager.Instance.msgBox.IsVisible(), 100), string.Join("\n", Engine.errors));
+		Assert.Equal(Tm.Text("T_ERROR_CANT_CONNECT_PATCH_SERVER"), UIManager.Instance.msgBox.GetComponent<UIMsgBox>().lblText.text);
 	}
 
 	[Fact]

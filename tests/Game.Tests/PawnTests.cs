@@ -53,6 +53,8 @@ public class PawnTests
 		Assert.True(p.HasBuff(AffectType.Stealth));
 		Assert.False(p.BeginSkill(2));
 		Assert.False(p.BeginSkill(5));
+		PM.CreateLobbyPlayer(new CharSlot { index = 101, level = 1 }, q => p = q);
+		Assert.False(p.BeginSkill(2));
 	}
 
 	[Fact]
@@ -65,11 +67,13 @@ public class PawnTests
 		Assert.False(p.touchCollider.enabled || p.hud.activeSelf);
 		Assert.Null(other.targetPawn);
 		Assert.NotNull(p.transform.Find("eff_stealth(Clone)"));
+		Buff(p, 6);
+		Assert.Null(p.transform.Find("eff_stun(Clone)"));
 		Wait(3f);
-		Buff(p, 1);
+		p.AddBuff(Tm.GetTblBuff(1), GameInfo.server.ServerNow.AddSeconds(1), "x");
 		Wait(2.5f);
 		Assert.True(p.HasBuff(AffectType.Stealth));
-		Wait(5f);
+		Wait(1f);
 		Assert.False(p.HasBuff(AffectType.Stealth));
 		Assert.True(p.alpha == 1f && p.touchCollider.enabled && p.hud.activeSelf);
 
