@@ -60,6 +60,13 @@ public class BattleTests : IDisposable
 		return ws;
 	}
 
+	// waits until the other user's battle has started
+	static void Started(ClientWebSocket ws)
+	{
+		byte[] buf = new byte[8192];
+		while (new AsyncNet.Packet(buf[..ws.ReceiveAsync(buf, CancellationToken.None).Result.Count]).protocol != (short)NetProtocol.BattleStart) { }
+	}
+
 	static void Send(ClientWebSocket ws, NetProtocol protocol, params object[] body)
 	{
 		ws.SendAsync(GameServer.Encode(protocol, JsonConvert.SerializeObject(body)), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
@@ -220,9 +227,8 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void A_late_entry_is_dead_waits_for_the_revival_screen_then_plays_without_a_player()
 	{
-		server.playSeconds = 4;
-		Other(BattleMode.Solo);
-		Thread.Sleep(2500);
+		server.playSeconds = 6;
+		Started(Other(BattleMode.Solo));
 		Join(BattleMode.Solo);
 		Assert.True(Info.dead);
 		UI.revival.isLoading = true;
@@ -239,8 +245,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void A_tutorial_is_its_own_battle_while_another_runs_and_its_result_ends_the_tutorial()
 	{
-		Other(BattleMode.First);
-		Thread.Sleep(2500);
+		Started(Other(BattleMode.First));
 		LocalInfo.tutorials = true;
 		Join(BattleMode.First);
 		Assert.True(Engine.Run(() => In(SceneGameState.Play), 300));
