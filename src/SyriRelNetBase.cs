@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using System.IO;
 using ICSharpCode.SharpZipLib.GZip;
 using BestHTTP.WebSocket;
-using UnityEngine;
 
 public abstract class SyriRelNetBase<T> : MonoBehaviour where T : MonoBehaviour
 {

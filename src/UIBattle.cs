@@ -48,7 +48,7 @@ public class UIBattle : UIBase
 
 	static GameObject Copy(GameObject template, Transform parent)
 	{
-		GameObject go = Instantiate(template) as GameObject;
+		GameObject go = Instantiate(template);
 		go.transform.SetParent(parent, false);
 		go.SetActive(true);
 		return go;
