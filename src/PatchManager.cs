@@ -150,7 +150,7 @@ public class PatchManager : SyriRelSingleton<PatchManager>
         MakeLocalPatchList();
 
         // 기존에 로컬에 있던 파일 리스트랑 서버 파일 리스트랑 비교해서 Delete, Modify, New 파일을 체크한다.
-        ComparePathList();
+        ComparePatchList();
         
         // Download patch files
         yield return StartCoroutine(DownloadFile());
@@ -264,7 +264,7 @@ yield break;
     /// <summary>
     /// LocalFile과 HostFile을 비교해서 다른 부분을 찾아 PatchList에 추가한다.
     /// </summary>
-	void ComparePathList()
+	void ComparePatchList()
     {
         int count = (_localPatchList.Count > _hostPatchList.Count) ? _localPatchList.Count : _hostPatchList.Count;
         

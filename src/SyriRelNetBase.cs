@@ -391,9 +391,9 @@ public abstract class SyriRelNetBase<T> : MonoBehaviour where T : MonoBehaviour
     {
         if (null == text) return null;
 
-        using (Stream nullStream = new MemoryStream())
+        using (Stream memoryStream = new MemoryStream())
         {
-            using (GZipOutputStream zipStream = new GZipOutputStream(nullStream))
+            using (GZipOutputStream zipStream = new GZipOutputStream(memoryStream))
             {
                 using (StreamWriter sw = new StreamWriter(zipStream))
                 {
@@ -401,9 +401,9 @@ public abstract class SyriRelNetBase<T> : MonoBehaviour where T : MonoBehaviour
                     sw.Flush();
                     zipStream.Finish();
 
-                    byte[] compressed = new byte[nullStream.Length];
-                    nullStream.Seek(0, SeekOrigin.Begin);
-                    nullStream.Read(compressed, 0, compressed.Length);
+                    byte[] compressed = new byte[memoryStream.Length];
+                    memoryStream.Seek(0, SeekOrigin.Begin);
+                    memoryStream.Read(compressed, 0, compressed.Length);
                     return compressed;
                 }
             }

@@ -32,16 +32,16 @@ public class UIBattleResultBase : MonoBehaviour {
     }
 
     public TblBattleScore GetTblBattleScore(int scoreIndex) {
-        TblBattleScore TblBattleScore = null;
+        TblBattleScore tblBattleScore = null;
         // Returns the score row only when the local account appears in UserInfo, and null
         // otherwise.
         for (int i = 0; i < UserInfo.Count; i++) {
             if (GameInfo.account._id == UserInfo[i]._id) {
-                TblBattleScore = Tm.tblReaderBattleScore.GetTable(GameInfo.battleInfo.battleMode, scoreIndex);
+                tblBattleScore = Tm.tblReaderBattleScore.GetTable(GameInfo.battleInfo.battleMode, scoreIndex);
                 break;
             }
         }
-        return TblBattleScore;
+        return tblBattleScore;
     }
 
     public void SetMyRecord() {
