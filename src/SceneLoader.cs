@@ -81,7 +81,7 @@ public class SceneLoader : SceneBase
 				yield break;
 			}
 
-			// 다운로드 했을때 3байт가 앞에 붙어있기 때문에 그것을 삭제하고 보여줘야 한다.
+			// 다운로드 했을때 3byte가 앞에 붙어있기 때문에 그것을 삭제하고 보여줘야 한다.
 			string jsonData = System.Text.Encoding.UTF8.GetString(www.bytes,3,www.bytes.Length-3);
 
 

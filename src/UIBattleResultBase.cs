@@ -57,8 +57,8 @@ public class UIBattleResultBase : MonoBehaviour {
 
         myRecord = UserInfo[index];
 
-        // For battleMode 6, scoreIndex stays 0.
-        if (GameInfo.battleInfo.battleMode != 6)
+        // For the AI battle mode, scoreIndex stays 0.
+        if (GameInfo.battleInfo.battleMode != (int)BattleMode.AI)
             scoreIndex = Tm.tblReaderBattleScore.GetIndex(GameInfo.battleInfo.battleMode, myRecord.score);
     }
 

@@ -8,7 +8,7 @@ public static class Program
 {
 	public static void Main(string[] args)
 	{
-		int port = args.Length > 0 ? int.Parse(args[0]) : 7770;
+		int port = args.Length > 0 ? int.Parse(args[0]) : Defines.port;
 		string root = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "www");
 		new GameServer().Start(port, root);
 		Console.WriteLine("server stand-in on http://localhost:" + port + "/ serving " + root);
