@@ -416,8 +416,8 @@ public class SceneLobby : SceneBase
 		{
 			if (TSingleton<UIManager>.Instance.lobby.IsVisible() == true)
 			{
-				UI_Lobby Target = TSingleton<UIManager>.Instance.lobby.GetComponent<UI_Lobby>();
-				Target.ShowSkillInfo(pawn.tblChar);
+				UI_Lobby lobby = TSingleton<UIManager>.Instance.lobby.GetComponent<UI_Lobby>();
+				lobby.ShowSkillInfo(pawn.tblChar);
 			}
 		}
 
